@@ -1,0 +1,39 @@
+using UnityEngine;
+
+public class TransRaycastPos : MonoBehaviour {
+
+	public float maxDistance = -1;
+	public int layerMask = 0;
+	public string layerName;
+	public Utility utilScript;
+	public Transform trans;
+
+	// Use this for initialization
+	private void Start () {
+		if ( layerName != "" )
+			layerMask = MasterGame.GetLayerMask( layerName );
+		if ( trans == null )
+			trans = transform;
+	}
+	
+	// Update is called once per frame
+	private void Update () {
+		Vector3 newPos = transform.position;
+		// With a negative maxDistance the fallback is this object's own position.
+		if ( maxDistance > -1f )
+			newPos += ( transform.forward * maxDistance );
+		RaycastHit[] hits = Physics.RaycastAll( transform.position, transform.forward, maxDistance, layerMask );
+		// The first qualifying Wall in array order is used; hits without a Wall are ignored.
+		for ( int i=0; i < hits.Length; i++  ) {
+			Wall wall = hits[i].transform.GetComponent<Wall>();
+			if ( wall != null ) {
+				if ( wall.affUtil < 1 || ( utilScript != null && wall.AffectsUtil( utilScript ) < 1 ) )
+					continue;
+				newPos = hits[i].point;
+				break;
+			}
+		}
+		// The ray starts from this transform, but trans, possibly another object, is moved.
+		trans.position = newPos;
+	}
+}
