@@ -41,7 +41,7 @@ public class UIMessageList : MonoBehaviour
         // throws.
         var tPlayer = MasterPlayers.playerTable[incPlayerNo] as  SubPlayer;
 
-        string teamColor = classes.RGBToHex(new Color(tPlayer.teamScript.color.x, tPlayer.teamScript.color.y, tPlayer.teamScript.color.z, 1));
+        string teamColor = MaterialHelper.ColorToHex(new Color(tPlayer.teamScript.color.x, tPlayer.teamScript.color.y, tPlayer.teamScript.color.z, 1));
 
         // Uses NGUI colour markup: the name is tinted with the team colour and [-] restores the
         // default.

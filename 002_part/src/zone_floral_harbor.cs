@@ -1121,7 +1121,7 @@ public class zone_floral_harbor : MonoBehaviour {
 		menuFrame.AddItemBottom(joinItem2);
 		
 		
-		SubClass gotClass = MasterPlayers.GetMyClass();
+		UnitClass gotClass = MasterPlayers.GetMyClass();
 		UIMenuItem subClassItem = menuFrame.CreateMenuItem();
 		subClassItem.gridWidth = 0.5f;
 		subClassItem.gridX = 0.5f;

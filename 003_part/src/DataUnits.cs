@@ -936,9 +936,9 @@ public class DataUnits : MonoBehaviour{
 		barwal.callbackSpawn = (incOb)=>{
 			TransTween atg = incOb.AddComponent<TransTween>();
 			atg.tweenDuration = 1.5f;
-			atg.updateOn = TransTween.UpdateOn.FromScale;
-			atg.autoplay = false;
-			atg.synced = false;
+			atg.scaleAdditive = 1;
+			atg.autoplay = 0;
+			atg.synced = 0;
 			atg.tweenStartAfter = 0f;
 			atg.scales = new Vector3[]{
 				new Vector3(-.99f, -.99f, -.99f),
@@ -987,9 +987,9 @@ public class DataUnits : MonoBehaviour{
 		barwal_tac.callbackSpawn = (incOb)=>{
 			TransTween atg = incOb.AddComponent<TransTween>();
 			atg.tweenDuration = 1.1f;
-			atg.updateOn = TransTween.UpdateOn.FromScale;
-			atg.autoplay = false;
-			atg.synced = false;
+			atg.scaleAdditive = 1;
+			atg.autoplay = 0;
+			atg.synced = 0;
 			atg.tweenStartAfter = 0f;
 			atg.scales = new Vector3[]{
 				new Vector3(-.99f, -.99f, -.99f),

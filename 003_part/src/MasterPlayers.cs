@@ -963,7 +963,7 @@ public class MasterPlayers : MonoBehaviour
 	
 	
 	
-	public static SubTeam ServerCreateTeam(int ind, string incName, Vector3 incColorVec, int incJoinable)
+	public static SubTeam ServerCreateTeam(int ind, string incName, Vector3 incColorVec, int incJoinable = -1)
 	{
 		if(ind == -2)
 		{

@@ -255,7 +255,7 @@ public class MasterUnits : MonoBehaviour {
 	
 	
 	
-	public static GameObject CreateUnit(int incTeamID, int incPlayerID, string incUnitType, Vector3 incLocVec, float incYRot){
+	public static GameObject CreateUnit(int incTeamID, int incPlayerID, string incUnitType, Vector3 incLocVec, float incYRot = 0f){
 		return CreateUnit(incTeamID,incPlayerID,incUnitType,incLocVec, incYRot , 0);
 	}
 	

@@ -25,17 +25,17 @@ public class MasterUtils : MonoBehaviour
 		util_labels = new Dictionary<string, int>();
 		DataUtils.InitData();
 	}
-	public static Transform CreateUtil(string incType, int incTeam, int incPlayer, int incUnit, Vector3 incLocVec, float incRot, Vector3 incVelVec, string incParam)
+	public static Transform CreateUtil(string incType, int incTeam, int incPlayer, int incUnit, Vector3 incLocVec, float incRot, Vector3 incVelVec = default(Vector3), string incParam = "")
 	{
 		Transform new_util = MasterUtils.CreateUtil(MasterTime.frameNo, GetUtilID(incType), incTeam, incPlayer, incUnit, incLocVec, incRot, incVelVec, incParam);
 		return new_util;
 	}
-	public static Transform CreateUtil(int incStartFrame, string incType, int incTeam, int incPlayer, int incUnit, Vector3 incLocVec, float incRot, Vector3 incVelVec, string incParam)
+	public static Transform CreateUtil(int incStartFrame, string incType, int incTeam, int incPlayer, int incUnit, Vector3 incLocVec, float incRot, Vector3 incVelVec = default(Vector3), string incParam = "")
 	{
 		Transform new_util = MasterUtils.CreateUtil(incStartFrame, GetUtilID(incType), incTeam, incPlayer, incUnit, incLocVec, incRot, incVelVec, incParam);
 		return new_util;
 	}
-	public static Transform CreateUtil(int incStartFrame, int incType, int incTeam, int incPlayer, int incUnit, Vector3 incLocVec, float incRot, Vector3 incVelVec, string incParam)
+	public static Transform CreateUtil(int incStartFrame, int incType, int incTeam, int incPlayer, int incUnit, Vector3 incLocVec, float incRot, Vector3 incVelVec = default(Vector3), string incParam = "")
 	{
 		NetworkViewID netViewID = Network.AllocateViewID();
 		Transform new_util = CreateUtil(incStartFrame, incType, incTeam, incPlayer, incUnit, incLocVec, incRot, incVelVec, incParam, netViewID);

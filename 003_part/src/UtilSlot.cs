@@ -390,7 +390,7 @@ public class UtilSlot : MonoBehaviour {
 			unitEnergy.ApplyCharge(-curUtil.energyDrain);
 		}
 
-		UtilRandomPoser randomPoser = createObject.GetComponent<UtilRandomPoser>();
+		UtilityRandomPoser randomPoser = createObject.GetComponent<UtilityRandomPoser>();
 		if (randomPoser) {
 			randomPoser.MoveToPos();
 		}

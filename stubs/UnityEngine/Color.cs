@@ -1,0 +1,47 @@
+// Stand-in for the engine's Color (UnityEngine): RGBA floats 0..1, converts to and from Color32.
+using System;
+using System.Globalization;
+
+namespace UnityEngine;
+
+public struct Color : IEquatable<Color>
+{
+	public float r, g, b, a;
+
+	public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+	public Color(float r, float g, float b) : this(r, g, b, 1f) { }
+
+	public static Color red => new Color(1f, 0f, 0f, 1f);
+	public static Color green => new Color(0f, 1f, 0f, 1f);
+	public static Color blue => new Color(0f, 0f, 1f, 1f);
+	public static Color white => new Color(1f, 1f, 1f, 1f);
+	public static Color black => new Color(0f, 0f, 0f, 1f);
+	public static Color yellow => new Color(1f, 0.921568632f, 0.0156862754f, 1f);
+	public static Color cyan => new Color(0f, 1f, 1f, 1f);
+	public static Color magenta => new Color(1f, 0f, 1f, 1f);
+	public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
+	public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
+	public static Color clear => new Color(0f, 0f, 0f, 0f);
+
+	public static Color Lerp(Color x, Color y, float t)
+	{
+		t = Mathf.Clamp01(t);
+		return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
+	}
+
+	public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
+	public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
+	public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
+	public static Color operator *(Color x, float d) => new Color(x.r * d, x.g * d, x.b * d, x.a * d);
+	public static bool operator ==(Color x, Color y) { Color d = x - y; return d.r * d.r + d.g * d.g + d.b * d.b + d.a * d.a < 9.99999944E-11f; }
+	public static bool operator !=(Color x, Color y) => !(x == y);
+
+	public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
+	public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
+	static byte ToByte(float f) => (byte)Mathf.Round(Mathf.Clamp01(f) * 255f);
+
+	public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
+	public override bool Equals(object o) => o is Color c && Equals(c);
+	public override int GetHashCode() => HashCode.Combine(r, g, b, a);
+	public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+}

@@ -1,0 +1,11 @@
+// Stand-in for the engine's Color32 (UnityEngine): RGBA bytes; conversions live in Color.
+namespace UnityEngine;
+
+public struct Color32
+{
+	public byte r, g, b, a;
+
+	public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+	public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
+}
