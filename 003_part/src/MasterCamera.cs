@@ -30,15 +30,15 @@ public class MasterCamera : MonoBehaviour
 	void Awake()
 	{
 		int uiMask = MasterGame.GetLayerMask("ui");
-		mainCamera = NewCamera("mainCamera", true, ~uiMask, 0f);
+		mainCamera = NewCamera("mainCamera", true, ~uiMask);
 		mainCamera.gameObject.tag = "MainCamera";
 		mainCamera.gameObject.AddComponent<FlatCamera>();
-		thirdCamera = NewCamera("thirdCamera", false, ~uiMask, 0f);
+		thirdCamera = NewCamera("thirdCamera", false, ~uiMask);
 		thirdCamera.enabled = false;
 		SetPixels();
 	}
 
-	private Camera NewCamera(string inc_name, bool inc_orthographic, int inc_mask, float inc_depth)
+	private Camera NewCamera(string inc_name, bool inc_orthographic, int inc_mask)
 	{
 		GameObject ob = new GameObject(inc_name);
 		ob.transform.parent = transform;
@@ -46,7 +46,6 @@ public class MasterCamera : MonoBehaviour
 		Camera cam = ob.AddComponent<Camera>();
 		cam.orthographic = inc_orthographic;
 		cam.cullingMask = inc_mask;
-		cam.depth = inc_depth;
 		return cam;
 	}
 

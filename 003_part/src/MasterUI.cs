@@ -174,11 +174,11 @@ public class MasterUI : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The screen's pixel density is not known here, so the scale follows the screen height: 1 up to 900 pixels, then
-	/// a quarter step more for every 225 pixels (1.5 at 1440, 2 at 2160 high).
+	/// The screen's pixel density is not known here, so the scale follows the screen height: 1 up to 720 pixels high,
+	/// then a quarter more for every 180 pixels (1.5 at 1080, 2 at 1440).
 	/// </summary>
 	public static void CheckDPIScale() {
-		SetUIScale(Mathf.Max(1f, Mathf.Floor(Screen.height / 225f) * 0.25f - 0.75f));
+		SetUIScale(Mathf.Max(1f, Mathf.Floor(Screen.height / 180f) * 0.25f));
 	}
 
 	public static float GetUIWidth() {

@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Runs a DelegateGameObject later: after a delay (DelegateDelay), or when the object it sits on is destroyed
-/// (callback with invokeOnDestroy above 0, which hands the callback that object).
+/// Runs a DelegateGameObject later: after a delay (DelegateDelay), or when the object it sits on goes, handing
+/// the callback that object: invokeOnDestroy 1 whenever the object is destroyed, 2 once when its unit is
+/// destroyed in play (the unit's "Destroying" message), not when it is cleared away silently.
 /// </summary>
 public class ObjectDelegator : MonoBehaviour
 {
@@ -32,9 +33,17 @@ public class ObjectDelegator : MonoBehaviour
 		if (del != null) { del(delegateOb); }
 	}
 
+	void Destroying(string inc_mode)
+	{
+		if (invokeOnDestroy != 2 || inc_mode == "silent" || callback == null) { return; }
+		DelegateGameObject del = callback;
+		callback = null;
+		del(gameObject);
+	}
+
 	void OnDestroy()
 	{
 		// no game effects while the game is being torn down
-		if (invokeOnDestroy > 0 && callback != null && MasterGame.isQuitting < 1) { callback(gameObject); }
+		if (invokeOnDestroy == 1 && callback != null && MasterGame.isQuitting < 1) { callback(gameObject); }
 	}
 }

@@ -92,9 +92,6 @@ public class UIMenuItem : MonoBehaviour, IPointerDownHandler, IPointerClickHandl
 
 	public void OnPointerClick(PointerEventData data) {
 		pressed = 0;
-		if (selected > -2 && menuFrame != null) {
-			menuFrame.SetSelectedItem(this);
-		}
 		RefreshBg();
 		Press(data);
 	}
