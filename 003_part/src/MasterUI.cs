@@ -76,7 +76,13 @@ public class MasterUI : MonoBehaviour {
 		Layout();
 	}
 
+	void Start() {
+		if (MasterConnect.isDedicatedServer < 1) { MenuMain.Open(); }
+	}
+
 	void Update() {
+		// The game's "Escape" binding shows and hides the main menu.
+		if (disableInput == 0 && cInput.GetKeyDown("Escape")) { MenuMain.Toggle(); }
 		if (Screen.width != pixelsw || Screen.height != pixelsh) {
 			OnScreenResize();
 		}

@@ -1,0 +1,37 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// The host program's part: the root objects that the game's main scene holds, each with the scripts the
+/// code looks up on it, in the order the scene would wake them.
+/// </summary>
+public static class Scene
+{
+	public static void Build(string inc_master_url)
+	{
+		// Without a master address the game runs offline: its master calls go to a port nothing listens on.
+		MasterLogin.masterURL = string.IsNullOrEmpty(inc_master_url) ? "http://127.0.0.1:9/" : inc_master_url;
+		Root("MasterTime", typeof(MasterTime));
+		Root("MasterGame", typeof(NetworkView), typeof(MasterGame));
+		Root("MasterUI", typeof(MasterUI));
+		Root("MasterCamera", typeof(MasterCamera));
+		Root("Viewer", typeof(Viewer));
+		Root("MasterSettings", typeof(MasterSettings));
+		Root("MasterLogin", typeof(MasterLogin));
+		Root("MasterConsole", typeof(NetworkView), typeof(MasterConsole));
+		Root("MasterConnect", typeof(NetworkView), typeof(MasterConnect));
+		Root("MasterPlayers", typeof(NetworkView), typeof(MasterPlayers));
+		Root("MasterUnits", typeof(NetworkView), typeof(MasterUnits));
+		Root("MasterUtils", typeof(NetworkView), typeof(MasterUtils));
+		Root("MasterAudio", typeof(MasterAudio));
+		Root("Data", typeof(DataUnits), typeof(DataUtils), typeof(DataZones));
+		Root("UIPlayerList", typeof(UIPlayerList));
+	}
+
+	static GameObject Root(string inc_name, params Type[] inc_scripts)
+	{
+		GameObject ob = new GameObject(inc_name);
+		foreach (Type t in inc_scripts) ob.AddComponent(t);
+		return ob;
+	}
+}
