@@ -1,0 +1,76 @@
+using UnityEngine;
+using Xunit;
+
+public class MenuTests
+{
+	public MenuTests() { World.Ensure(); UIMenuFrame.CloseFrames(); MenuMain.Open(); World.Run(0.1f); }
+
+	[Fact]
+	public void MainMenuShowsItsItemsAndEscapeTogglesIt()
+	{
+		foreach (string item in new[] { "Submarines", "User Login", "Join Servers", "Host Server", "Settings", "Quit", "Close Menu" })
+			Assert.Contains(item, World.Screen());
+		TextScreen.KeyHold("Escape", 0.05f);
+		World.Run(0.2f);
+		Assert.DoesNotContain("Host Server", World.Screen());
+		TextScreen.KeyHold("Escape", 0.05f);
+		World.Run(0.2f);
+		Assert.Contains("Host Server", World.Screen());
+	}
+
+	[Fact]
+	public void SettingsKeepTheAliasInPlayerPrefs()
+	{
+		World.Click("Settings");
+		Assert.Contains("Player Alias:", World.Screen());
+		World.Click("Enter Alias");
+		TextScreen.Type("Nemo");
+		World.Run(0.1f);
+		World.Click("Save");
+		Assert.Equal("Nemo", PlayerPrefs.GetString("set_alias"));
+		Assert.Contains("Host Server", World.Screen());
+	}
+
+	[Fact]
+	public void HelpKeysListTheBoundKeys()
+	{
+		World.Click("Settings");
+		World.Click("Controls");
+		World.Click("Toggle Helpers");
+		Assert.Contains(cInput.GetText("Forward", 1), World.Screen());
+		MenuHelpKeys.Toggle();
+	}
+
+	[Fact]
+	public void ClassBrowserListsTheSelectableClasses()
+	{
+		World.Click("Submarines");
+		Assert.Contains("Submarine Classes", World.Screen());
+		Assert.Contains("Battlefish*", World.Screen());
+	}
+
+	[Fact]
+	public void ConfirmPassesTheChoiceToItsCallback()
+	{
+		bool? got = null;
+		MenuConfirm.Open(delegate (bool b) { got = b; }, "Really?", "Yes", "No");
+		World.Run(0.1f);
+		World.Click("No");
+		Assert.False(got);
+		Assert.DoesNotContain("Really?", World.Screen());
+	}
+
+	[Fact]
+	public void TextInputCallsEnterWithTheTypedText()
+	{
+		GameObject ob = new GameObject("input");
+		UITextInput input = ob.AddComponent<UITextInput>();
+		object entered = null;
+		input.callbackEnter = delegate (object o) { entered = o; };
+		input.Focus();
+		TextScreen.Type("hello\n");
+		World.Run(0.1f);
+		Assert.Equal("hello", entered);
+		Object.Destroy(ob);
+	}
+}
