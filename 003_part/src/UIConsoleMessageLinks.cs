@@ -1,7 +1,10 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public partial class UIConsoleMessage {
+public partial class UIConsoleMessage : ITextShown {
+
+	// What the message shows, for the engine stand-in's text screen (the mesh itself is not drawn there).
+	public string shownText { get { return otext; } }
 
 	/// <summary>
 	/// Makes the linked stretches of the message live. Each of these parameters maps a start character (its index, as a
