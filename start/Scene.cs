@@ -12,7 +12,9 @@ public static class Scene
 		// Without a master address the game runs offline: its master calls go to a port nothing listens on.
 		MasterLogin.masterURL = string.IsNullOrEmpty(inc_master_url) ? "http://127.0.0.1:9/" : inc_master_url;
 		Root("MasterTime", typeof(MasterTime));
-		Root("MasterGame", typeof(NetworkView), typeof(MasterGame)).GetComponent<MasterGame>().introOceanFab = Resources.Load<GameObject>("1prefabs/intro/introOcean");
+		MasterGame game = Root("MasterGame", typeof(NetworkView), typeof(MasterGame)).GetComponent<MasterGame>();
+		game.introOceanFab = Resources.Load<GameObject>("1prefabs/intro/introOcean");
+		game.introScapeFab = Resources.Load<GameObject>("1prefabs/intro/introScape");
 		Root("MasterUI", typeof(MasterUI));
 		Root("MasterCamera", typeof(MasterCamera));
 		Root("Viewer", typeof(Viewer));

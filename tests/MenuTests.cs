@@ -73,4 +73,16 @@ public class MenuTests
 		Assert.Equal("hello", entered);
 		Object.Destroy(ob);
 	}
+
+	[Fact]
+	public void TheIntroShowsAndItsTunnelToggles()
+	{
+		Assert.True(IntroOcean.introOcean);
+		Assert.Equal(1, IntroScape.Toggle());
+		World.Run(0.2f);
+		Assert.All(IntroScape.introScape.GetComponent<IntroScape>().scapeTors, t => Assert.True(t));
+		Assert.Equal(-1, IntroScape.Toggle());
+		World.Run(0.1f);
+		Assert.False(IntroScape.introScape);
+	}
 }
