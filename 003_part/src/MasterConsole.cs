@@ -32,6 +32,9 @@ public class MasterConsole : MonoBehaviour {
         thisNetView = gameObject.GetComponent <NetworkView> ();
     }
 
+    // The chat key ("Enter") opens the console line when no text field has the keys.
+    private void Update () { if (MasterUI.disableInput == 0 && MenuConsole.menuFrame == null && cInput.GetKeyDown ("Enter")) MenuConsole.Open (); }
+
     private void Start () {
         audioClips["c"] = (AudioClip) Resources.Load ("sounds/ui/chat1");
         slashCommandsLocal ["commands"] = delegate (string inc_str) { CommandCommands (inc_str); };

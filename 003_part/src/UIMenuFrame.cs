@@ -6,13 +6,16 @@ using System.Collections.Generic;
 /// frame is centred on the screen, or when alignX/alignY are 0 or more its top left corner sits that fraction of the
 /// UI's width from the left and of its height from the top; offsetX/offsetY then move it right/down in UI pixels.
 /// openFrames holds every open frame. A frame created with stack 0 hides the frames showing before it until it
-/// closes, when they show again (callbackEnable lets their menus rebuild); stack 1 opens over them.
+/// closes, when they show again (callbackEnable lets their menus rebuild); stack 1 opens over them. A menu rebuilt (closed
+/// and created again under its name in the same frame, as Refresh does) goes back to its place, hiding only frames under it.
 /// The frame showing on top takes the keys: Up/Down move the selected item (after the item's callbackUpSelected /
 /// callbackDownSelected, when it returns 1), Return calls callbackEnter and, when that returns 1, presses the item.
 /// </summary>
 public class UIMenuFrame : MonoBehaviour {
 	public static List<UIMenuFrame> openFrames = new List<UIMenuFrame>();
 	private static int closingAll = 0;
+	private static string rebuiltName;
+	private static int rebuiltIndex, rebuiltFrame = -1;
 
 	public float gridWidth = 300f;
 	public float gridHeight = 30f;
@@ -42,9 +45,11 @@ public class UIMenuFrame : MonoBehaviour {
 			frameOb.Localize(MasterUI.framesTrans);
 		}
 		List<UIMenuFrame> hide = new List<UIMenuFrame>();
+		int at = rebuiltFrame == Time.frameCount && rebuiltName == inc_name ? Mathf.Min(rebuiltIndex, openFrames.Count) : openFrames.Count;
+		rebuiltFrame = -1;
 		if (inc_stack == 0) {
-			foreach (UIMenuFrame frame in openFrames) {
-				if (frame != null && frame.active > 0) { hide.Add(frame); }
+			for (int i = 0; i < at; i++) {
+				if (openFrames[i] != null && openFrames[i].active > 0) { hide.Add(openFrames[i]); }
 			}
 		}
 		UIMenuFrame newFrame = frameOb.AddComponent<UIMenuFrame>();
@@ -52,7 +57,7 @@ public class UIMenuFrame : MonoBehaviour {
 		foreach (UIMenuFrame frame in hide) {
 			frame.gameObject.SetActive(false);
 		}
-		openFrames.Add(newFrame);
+		openFrames.Insert(at, newFrame);
 		newFrame.RefreshPosition();
 		return newFrame;
 	}
@@ -88,6 +93,7 @@ public class UIMenuFrame : MonoBehaviour {
 	/// The frame goes at once (its object is destroyed at the frame's end) and shows the frames it hid.
 	/// </summary>
 	public void Close() {
+		int index = openFrames.IndexOf(this);
 		openFrames.Remove(this);
 		Destroy(gameObject);
 		gameObject.SetActive(false);
@@ -98,6 +104,7 @@ public class UIMenuFrame : MonoBehaviour {
 			}
 		}
 		hiddenFrames.Clear();
+		if (index >= 0) { rebuiltName = gameObject.name; rebuiltIndex = index; rebuiltFrame = Time.frameCount; }
 	}
 
 	/// <summary>

@@ -3,8 +3,9 @@ using UnityEngine;
 /// <summary>
 /// One scoreboard row for either a team or a player; pos is its row index, -1 until placed.
 /// </summary>
-public class UIPlayerListItem : MonoBehaviour
+public class UIPlayerListItem : MonoBehaviour, ITextShown
 {
+	public string shownText { get { return nameText; } }   // for the engine stand-in's text screen
 	/// <summary>
 	/// Shared row height; rows are stacked at height * 0.1 units per position.
 	/// </summary>

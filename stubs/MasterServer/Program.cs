@@ -42,6 +42,13 @@ static class MasterServer
 	static readonly Dictionary<string, ServerToken> serverTokens = new Dictionary<string, ServerToken>();
 	static readonly Dictionary<int, string> userToken = new Dictionary<int, string>();     // user id -> current server token
 	static readonly HashSet<string> awardBatches = new HashSet<string>();
+	// This service's price list: the tokens each class beyond the four every account starts with costs to unlock
+	// (sent as "classes": {id: {"p": {token: qty}}}); the demon classes cost "dem" tokens, the others "alpha" tokens.
+	static readonly Dictionary<string, Dictionary<string, int>> classPrices =
+		"yamati marline galant e08 trident aegis enforcer thelan tiber wherrier cannoneer jackill salvolus felix galea severus beadal proto_a proto_d"
+		.Split(' ').ToDictionary(c => c, c => new Dictionary<string, int> { { "alpha", 20 } })
+		.Concat("crymzyn waspring demolith vagyr fleming".Split(' ').ToDictionary(c => c, c => new Dictionary<string, int> { { "dem", 20 } }))
+		.ToDictionary(kv => kv.Key, kv => kv.Value);
 	static int nextUser = 1, nextServer = 1;
 
 	static void Main(string[] args)
@@ -214,15 +221,20 @@ static class MasterServer
 		case "get_my_user_data":
 			res["items"] = me.items;
 			res["tokens"] = me.tokens.ToDictionary(kv => kv.Key, kv => (object)kv.Value);
-			res["classes"] = new Dictionary<string, object>(); // no class price list is known here, so classes cost no tokens
+			res["classes"] = classPrices.ToDictionary(kv => kv.Key, kv => (object)new Dictionary<string, object> { { "p", kv.Value } });
 			return res;
 		case "redeem_item": {
 			string item = Get(form, "item").Trim();
 			if (item == string.Empty) return Error(res, "No item named.");
 			if (me.items.ContainsKey(item)) return Error(res, "You already have that item.");
+			// A class is bought with the tokens it costs, out of the current ("c") count of the awarded tokens.
+			Dictionary<string, int> price;
+			if (!classPrices.TryGetValue(item, out price)) return Error(res, "That item cannot be redeemed with tokens.");
+			foreach (KeyValuePair<string, int> p in price)
+				if (!me.tokens.ContainsKey(p.Key) || me.tokens[p.Key]["c"] < p.Value) return Error(res, "Not enough " + p.Key + " tokens: " + item + " costs " + p.Value + ".");
+			foreach (KeyValuePair<string, int> p in price) me.tokens[p.Key]["c"] -= p.Value;
 			me.items[item] = "init";
-			res["success"] = 1;
-			return res;
+			return Note(res, "Unlocked " + item + ".");
 		}
 		case "award_tokens": {
 			// Only a logged-in host of an official (dedicated) listed server may award; a batch time repeated answers 409.
