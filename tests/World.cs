@@ -27,6 +27,18 @@ public static class World
 		for (float t = 0; t < seconds; t += 1f / 60f) EngineLoop.RunFrame(1f / 60f);
 	}
 
+	// Runs frames (in real time, for replies from other processes) until the condition holds or the time is up.
+	public static bool RunUntil(System.Func<bool> inc_done, float inc_seconds = 10f)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!inc_done()) {
+			if (clock.Elapsed.TotalSeconds > inc_seconds) return false;
+			EngineLoop.RunFrame(1f / 60f);
+			System.Threading.Thread.Sleep(5);
+		}
+		return true;
+	}
+
 	public static List<string> Screen() { return TextScreen.Texts(); }
 
 	public static void Click(string text)

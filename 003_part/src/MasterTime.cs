@@ -4,7 +4,8 @@ using System;
 /// <summary>
 /// The game's clocks. gameTime and frameNo run with the time scale and are set to the server's when a zone is
 /// sent (MasterGame.SyncTime), so round times and projectile frames agree on every peer; realTime is the network
-/// clock while connected (shared by all peers); localTime is this machine's unscaled clock.
+/// clock (Network.time: shared by all peers, and already far from zero at start, so "last done + interval" checks
+/// starting from 0 fire at once); localTime is this machine's unscaled clock.
 /// </summary>
 public class MasterTime : MonoBehaviour
 {
@@ -30,7 +31,7 @@ public class MasterTime : MonoBehaviour
 		double now = Time.realtimeSinceStartup;
 		realDelta = now - localTime;
 		localTime = now;
-		realTime = (Network.isServer || Network.isClient) ? Network.time : localTime;
+		realTime = Network.time;
 		gameTime += Time.deltaTime;
 		// smoothed so one slow frame does not swing the rotation code reading it
 		if (realDelta > 0) { fps = Mathf.Lerp(fps, (float)(1.0 / realDelta), 0.1f); }
