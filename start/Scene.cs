@@ -28,6 +28,18 @@ public static class Scene
 		Root("MasterAudio", typeof(MasterAudio));
 		Root("Data", typeof(DataUnits), typeof(DataUtils), typeof(DataZones));
 		Root("UIPlayerList", typeof(UIPlayerList));
+		// The HUD under the UI root: the join-a-team button, the player unit's hull and energy, its utility slots.
+		Hud("UIJoinHelper", typeof(MeshRenderer), typeof(UITooltipHover), typeof(UIJoinHelper));
+		Hud("UIHullText", typeof(TextMesh), typeof(MeshRenderer), typeof(UITooltipHover), typeof(UIHullText));
+		Hud("UIEnerText", typeof(TextMesh), typeof(MeshRenderer), typeof(UITooltipHover), typeof(UIEnerText));
+		Hud("UIUtilSlotManager", typeof(UIUtilSlotManager));
+	}
+
+	static void Hud(string inc_name, params Type[] inc_scripts)
+	{
+		GameObject ob = Root(inc_name, inc_scripts);
+		ob.layer = MasterGame.GetLayer("ui");
+		ob.transform.parent = MasterUI.uiTrans;
 	}
 
 	static GameObject Root(string inc_name, params Type[] inc_scripts)

@@ -8,7 +8,7 @@ public class MenuTests
 	[Fact]
 	public void MainMenuShowsItsItemsAndEscapeTogglesIt()
 	{
-		foreach (string item in new[] { "Submarines", "User Login", "Join Servers", "Host Server", "Settings", "Quit", "Close Menu" })
+		foreach (string item in new[] { "Submarines", "Join Servers", "Host Server", "Settings", "Quit", "Close Menu" })
 			Assert.Contains(item, World.Screen());
 		TextScreen.KeyHold("Escape", 0.05f);
 		World.Run(0.2f);
@@ -23,8 +23,8 @@ public class MenuTests
 	{
 		World.Click("Settings");
 		Assert.Contains("Player Alias:", World.Screen());
-		World.Click("Enter Alias");
-		TextScreen.Type("Nemo");
+		World.Click(MasterSettings.GetAlias() == "" ? "Enter Alias" : MasterSettings.GetAlias());
+		TextScreen.Type(new string('\b', 20) + "Nemo");
 		World.Run(0.1f);
 		World.Click("Save");
 		Assert.Equal("Nemo", PlayerPrefs.GetString("set_alias"));

@@ -8,9 +8,10 @@ namespace UnityEngine {
 		[NonSerialized] bool[] own; // which materials this renderer copied for itself (Renderer.material); a copy of the object copies again
 		public bool enabled { get; set; } = true;
 
-		// A renderer without materials (prefab data holds none) gets one plain default material, as missing art.
+		// A renderer without materials (prefab data holds none), or with empty slots, gets plain default materials, as missing art.
 		Material[] Mats() {
-			if (mats.Length == 0) mats = new[] { new Material(Shader.Find("Standard")) { name = "Default-Material" } };
+			if (mats.Length == 0) mats = new Material[1];
+			for (int i = 0; i < mats.Length; i++) if (mats[i] == null) mats[i] = new Material(Shader.Find("Standard")) { name = "Default-Material" };
 			if (own == null || own.Length != mats.Length) own = new bool[mats.Length];
 			return mats;
 		}

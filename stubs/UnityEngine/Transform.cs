@@ -14,7 +14,7 @@ public class Transform : Component, IEnumerable
 	internal readonly List<Transform> children = new List<Transform>();
 
 	public Vector3 localPosition { get => lp; set => lp = value; }
-	public Quaternion localRotation { get => lr; set => lr = value; }
+	public Quaternion localRotation { get => lr; set => lr = value.normalized; }	// an all-zero quaternion becomes identity
 	public Vector3 localScale { get => ls; set => ls = value; }
 	public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
 
@@ -24,7 +24,7 @@ public class Transform : Component, IEnumerable
 	}
 	public Quaternion rotation {
 		get => _parent is null ? lr : _parent.rotation * lr;
-		set => lr = _parent is null ? value : Quaternion.Inverse(_parent.rotation) * value;
+		set => lr = _parent is null ? value.normalized : Quaternion.Inverse(_parent.rotation) * value.normalized;
 	}
 	public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 	public Vector3 lossyScale => _parent is null ? ls : Vector3.Scale(_parent.lossyScale, ls);
