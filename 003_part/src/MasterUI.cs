@@ -95,6 +95,22 @@ public class MasterUI : MonoBehaviour {
 		UpdateCursors();
 	}
 
+	/// <summary>
+	/// A rich-text TextMesh in the default font, on a new child of inc_parent with its layer.
+	/// </summary>
+	public static TextMesh NewTextMesh(GameObject inc_parent, string inc_name) {
+		GameObject textOb = new GameObject(inc_name);
+		textOb.layer = inc_parent.layer;
+		textOb.Localize(inc_parent);
+		textOb.transform.localScale = Vector3.one / GetFontScaleFactor();
+		textOb.AddComponent<MeshRenderer>().sharedMaterial = GetDefaultFontMaterial();
+		TextMesh textMesh = textOb.AddComponent<TextMesh>();
+		textMesh.font = GetDefaultFont();
+		textMesh.fontSize = (int)(fontSize * GetFontScaleFactor());
+		textMesh.richText = true;
+		return textMesh;
+	}
+
 	private static Transform NewTrans(string inc_name, Transform inc_parent) {
 		GameObject ob = new GameObject(inc_name);
 		ob.layer = MasterGame.GetLayer("ui");

@@ -45,15 +45,7 @@ public class UIMenuItem : MonoBehaviour, IPointerDownHandler, IPointerClickHandl
 
 	void Awake() {
 		gameObject.layer = MasterGame.GetLayer("ui");
-		GameObject textOb = new GameObject(gameObject.name + "_text");
-		textOb.layer = gameObject.layer;
-		textOb.Localize(gameObject);
-		textOb.transform.localScale = Vector3.one / MasterUI.GetFontScaleFactor();
-		textOb.AddComponent<MeshRenderer>().sharedMaterial = MasterUI.GetDefaultFontMaterial();
-		textMesh = textOb.AddComponent<TextMesh>();
-		textMesh.font = MasterUI.GetDefaultFont();
-		textMesh.fontSize = (int)(MasterUI.fontSize * MasterUI.GetFontScaleFactor());
-		textMesh.richText = true;
+		textMesh = MasterUI.NewTextMesh(gameObject, gameObject.name + "_text");
 		clickCollider = gameObject.AddComponent<BoxCollider>();
 		clickCollider.isTrigger = true;
 	}

@@ -30,15 +30,7 @@ public class UITooltipFrame : MonoBehaviour {
 	}
 
 	void Awake() {
-		GameObject textOb = new GameObject("tooltip_text");
-		textOb.layer = gameObject.layer;
-		textOb.Localize(gameObject);
-		textOb.transform.localScale = Vector3.one / MasterUI.GetFontScaleFactor();
-		textOb.AddComponent<MeshRenderer>().sharedMaterial = MasterUI.GetDefaultFontMaterial();
-		textMesh = textOb.AddComponent<TextMesh>();
-		textMesh.font = MasterUI.GetDefaultFont();
-		textMesh.fontSize = (int)(MasterUI.fontSize * MasterUI.GetFontScaleFactor());
-		textMesh.richText = true;
+		textMesh = MasterUI.NewTextMesh(gameObject, "tooltip_text");
 
 		bgOb = new GameObject("tooltip_bg");
 		bgOb.layer = gameObject.layer;
