@@ -33,6 +33,7 @@ public static class Scene
 		Hud("UIHullText", typeof(TextMesh), typeof(MeshRenderer), typeof(UITooltipHover), typeof(UIHullText));
 		Hud("UIEnerText", typeof(TextMesh), typeof(MeshRenderer), typeof(UITooltipHover), typeof(UIEnerText));
 		Hud("UIUtilSlotManager", typeof(UIUtilSlotManager));
+		Hud("UILatencyText", typeof(TextMesh), typeof(MeshRenderer), typeof(UITooltipHover), typeof(UILatencyText));
 	}
 
 	static void Hud(string inc_name, params Type[] inc_scripts)

@@ -16,6 +16,7 @@ public class CoreTests
 		Assert.Equal(1.5, back["t"]);
 		Assert.Equal(2, ((List<object>)back["l"])[1]);
 		Assert.Empty(MasterConnect.JsonToDict("not json"));
+		Assert.Equal(-0.02, MasterConnect.JsonToDict("{\"SlotTrigFreqRand\":-.02}")["SlotTrigFreqRand"]);
 	}
 
 	[Fact]

@@ -156,8 +156,9 @@ public class MasterGame : MonoBehaviour
 		}
 		zoneViewID = Network.AllocateViewID();
 		SendTime(null);
-		thisNetView.RPC("SetupZone", RPCMode.Others, mapID, zoneViewID);
+		// here first: the teams the zone makes as it loads (OnMapLoaded) reach the clients before the zone that looks them up
 		thisScript.SetupZone(mapID, zoneViewID);
+		thisNetView.RPC("SetupZone", RPCMode.Others, mapID, zoneViewID);
 	}
 
 	/// <summary>

@@ -4,41 +4,89 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using System.Text.Json;
 
 namespace MiniJSON
 {
 	public static class Json
 	{
-		// Returns null when the text is not valid JSON, as MiniJSON does.
+		// Returns null when the text is not valid JSON. Numbers are read leniently, as the game's data writes them ("-.02").
 		public static object Deserialize(string json)
 		{
 			if (json == null) return null;
+			int at = 0;
 			try {
-				using (JsonDocument doc = JsonDocument.Parse(json)) return Read(doc.RootElement);
-			} catch (JsonException) { return null; }
+				object v = Read(json, ref at);
+				Skip(json, ref at);
+				return at == json.Length ? v : null;
+			} catch (FormatException) { return null; } catch (IndexOutOfRangeException) { return null; }
 		}
 
-		static object Read(JsonElement e)
+		static void Skip(string j, ref int at) { while (at < j.Length && char.IsWhiteSpace(j[at])) at++; }
+
+		static object Read(string j, ref int at)
 		{
-			switch (e.ValueKind) {
-			case JsonValueKind.Object:
+			Skip(j, ref at);
+			char c = j[at];
+			if (c == '{') {
 				Dictionary<string, object> d = new Dictionary<string, object>();
-				foreach (JsonProperty p in e.EnumerateObject()) d[p.Name] = Read(p.Value);
-				return d;
-			case JsonValueKind.Array:
-				List<object> l = new List<object>();
-				foreach (JsonElement i in e.EnumerateArray()) l.Add(Read(i));
-				return l;
-			case JsonValueKind.String: return e.GetString();
-			case JsonValueKind.Number:
-				if (e.TryGetInt32(out int n)) return n;
-				if (e.TryGetInt64(out long ln)) return ln;
-				return e.GetDouble();
-			case JsonValueKind.True: return true;
-			case JsonValueKind.False: return false;
-			default: return null;
+				at++; Skip(j, ref at);
+				if (j[at] == '}') { at++; return d; }
+				while (true) {
+					Skip(j, ref at);
+					if (j[at] != '"') throw new FormatException();
+					string key = ReadString(j, ref at);
+					Skip(j, ref at);
+					if (j[at++] != ':') throw new FormatException();
+					d[key] = Read(j, ref at);
+					Skip(j, ref at);
+					char n = j[at++];
+					if (n == '}') return d;
+					if (n != ',') throw new FormatException();
+				}
 			}
+			if (c == '[') {
+				List<object> l = new List<object>();
+				at++; Skip(j, ref at);
+				if (j[at] == ']') { at++; return l; }
+				while (true) {
+					l.Add(Read(j, ref at));
+					Skip(j, ref at);
+					char n = j[at++];
+					if (n == ']') return l;
+					if (n != ',') throw new FormatException();
+				}
+			}
+			if (c == '"') return ReadString(j, ref at);
+			int start = at;
+			while (at < j.Length && ",]} \t\r\n".IndexOf(j[at]) < 0) at++;
+			string word = j.Substring(start, at - start);
+			if (word == "true") return true;
+			if (word == "false") return false;
+			if (word == "null") return null;
+			if (long.TryParse(word, NumberStyles.Integer, CultureInfo.InvariantCulture, out long ln)) return ln >= int.MinValue && ln <= int.MaxValue ? (object)(int)ln : ln;
+			return double.Parse(word, NumberStyles.Float, CultureInfo.InvariantCulture);
+		}
+
+		static string ReadString(string j, ref int at)
+		{
+			StringBuilder sb = new StringBuilder();
+			at++;
+			while (j[at] != '"') {
+				char c = j[at++];
+				if (c != '\\') { sb.Append(c); continue; }
+				c = j[at++];
+				switch (c) {
+				case 'b': sb.Append('\b'); break;
+				case 'f': sb.Append('\f'); break;
+				case 'n': sb.Append('\n'); break;
+				case 'r': sb.Append('\r'); break;
+				case 't': sb.Append('\t'); break;
+				case 'u': sb.Append((char)Convert.ToInt32(j.Substring(at, 4), 16)); at += 4; break;
+				default: sb.Append(c); break;
+				}
+			}
+			at++;
+			return sb.ToString();
 		}
 
 		public static string Serialize(object obj)
