@@ -98,6 +98,9 @@ public class UIMenuFrame : MonoBehaviour {
 		Destroy(gameObject);
 		gameObject.SetActive(false);
 		if (closingAll > 0) { return; }
+		// A frame closed under another one (a menu that opened the next, then closed itself) hands its hidden frames up.
+		UIMenuFrame cover = openFrames.Find(f => f != null && f.hiddenFrames.Contains(this));
+		if (cover != null) { cover.hiddenFrames.AddRange(hiddenFrames); hiddenFrames.Clear(); }
 		foreach (UIMenuFrame frame in hiddenFrames) {
 			if (frame != null && openFrames.Contains(frame) && frame.active == 0) {
 				frame.gameObject.SetActive(true);
