@@ -76,6 +76,10 @@ public class UIMenuItem : MonoBehaviour, IPointerDownHandler, IPointerClickHandl
 
 	public void OnPointerDown(PointerEventData data) {
 		MasterUI.OverlayClick(this);
+		// A press elsewhere takes the typing away from the focused field.
+		if (UITextInput.focused != null && UITextInput.focused.gameObject != gameObject) {
+			UITextInput.focused.Unfocus();
+		}
 		if (selected > -2) {
 			pressed = 1;
 			RefreshBg();
