@@ -44,6 +44,17 @@ public class GameTests : IClassFixture<HostedGame>
 		World.Run(0.05f);
 	}
 
+	[Fact]
+	public void SettingUpAZoneLoadsItAndTellsItsScriptTheMapLoaded()
+	{
+		MasterGame.mapID = "bando";
+		MasterGame.ServerSetupZone();
+		World.Run(0.2f);
+		Assert.Equal("bando", MasterGame.loadedZone.id);
+		Assert.NotNull(MasterGame.zoneObject.GetComponent<zone_bando>());
+		Assert.NotNull(MasterUnits.GetClass("bando_bomb"));
+	}
+
 	// A second process of the game, started as a user would, with its own settings folder and commands on its input.
 	static Process Client(string inc_commands)
 	{
