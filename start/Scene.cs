@@ -34,13 +34,26 @@ public static class Scene
 		Hud("UIEnerText", typeof(TextMesh), typeof(MeshRenderer), typeof(UITooltipHover), typeof(UIEnerText));
 		Hud("UIUtilSlotManager", typeof(UIUtilSlotManager));
 		Hud("UILatencyText", typeof(TextMesh), typeof(MeshRenderer), typeof(UITooltipHover), typeof(UILatencyText));
+		// The minimap: its camera under the viewer looks down on the "map" layer; its coordinates and north mark in the HUD.
+		GameObject mapCam = Root("UIMinimapCamera", typeof(Camera), typeof(UIMinimapCamera));
+		mapCam.transform.parent = Viewer.viewerTrans;
+		mapCam.transform.localPosition = new Vector3(0f, 100f, 0f);
+		mapCam.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
+		mapCam.GetComponent<Camera>().orthographic = true;
+		mapCam.GetComponent<Camera>().cullingMask = MasterGame.GetLayerMask("map");
+		Transform map = Hud("UIMinimap").transform;
+		Hud("UIMinimapLatLong", typeof(TextMesh), typeof(MeshRenderer), typeof(UITooltipHover), typeof(UIMinimapLatLong)).transform.parent = map;
+		GameObject north = Hud("UIMinimapNorth", typeof(TextMesh), typeof(MeshRenderer), typeof(UIMinimapNorth));
+		north.transform.parent = map;
+		north.GetComponent<TextMesh>().text = "N";
 	}
 
-	static void Hud(string inc_name, params Type[] inc_scripts)
+	static GameObject Hud(string inc_name, params Type[] inc_scripts)
 	{
 		GameObject ob = Root(inc_name, inc_scripts);
 		ob.layer = MasterGame.GetLayer("ui");
 		ob.transform.parent = MasterUI.uiTrans;
+		return ob;
 	}
 
 	static GameObject Root(string inc_name, params Type[] inc_scripts)

@@ -52,6 +52,9 @@ public class MasterCamera : MonoBehaviour
 	void Update()
 	{
 		if (Screen.width != pixelsw || Screen.height != pixelsh) { SetPixels(); }
+		// the zoom keys widen (ZoomOut) or narrow (ZoomIn) the view by its own size per second held
+		float zoomKeys = MasterUI.disableInput > 0 ? 0f : (cInput.GetKey("ZoomOut") ? 1f : 0f) - (cInput.GetKey("ZoomIn") ? 1f : 0f);
+		if (zoomKeys != 0f) { SetZoom(Mathf.Clamp(zoom * (1f + zoomKeys * (float)MasterTime.GetRealDelta()), 0.25f, 4f)); }
 	}
 
 	void LateUpdate()

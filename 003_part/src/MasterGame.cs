@@ -94,10 +94,20 @@ public class MasterGame : MonoBehaviour
 		if (MasterConnect.isDedicatedServer < 1 && thisScript != null && thisScript.introOceanFab != null) { IntroOcean.Begin(); }
 	}
 
+	// The title backdrop goes and the camera leaves its orbit for the game's view.
+	private static void EndIntro()
+	{
+		IntroOcean.End();
+		MasterCamera.rotationMode = 0;
+		MasterCamera.rotationY = 0f;
+		MasterCamera.DisableThirdPerson();
+		MasterCamera.SetZoom(MasterCamera.defaultZoom);
+	}
+
 	public static void InitServer()
 	{
 		isQuitting = 0;
-		IntroOcean.End();
+		EndIntro();
 		if (MasterLogin.thisScript != null) { MasterLogin.thisScript.InitGame(); }
 		MasterPlayers.InitServer();
 		if (DataZones.IsZoneLoaded(mapID) < 1) { mapID = PlayerPrefs.GetString("set_host_zone"); }
@@ -109,7 +119,7 @@ public class MasterGame : MonoBehaviour
 	public static void InitClient()
 	{
 		isQuitting = 0;
-		IntroOcean.End();
+		EndIntro();
 		if (MasterLogin.thisScript != null) { MasterLogin.thisScript.InitGame(); }
 		MasterPlayers.InitClient();
 	}

@@ -81,8 +81,10 @@ public class MasterUI : MonoBehaviour {
 	}
 
 	void Update() {
-		// The game's "Escape" binding shows and hides the main menu.
+		// The game's "Escape", "TeamMenu" and "ClassMenu" bindings show and hide those menus.
 		if (disableInput == 0 && cInput.GetKeyDown("Escape")) { MenuMain.Toggle(); }
+		if (disableInput == 0 && cInput.GetKeyDown("TeamMenu")) { MenuTeam.Toggle(); }
+		if (disableInput == 0 && cInput.GetKeyDown("ClassMenu")) { MenuClass.Toggle(); }
 		if (Screen.width != pixelsw || Screen.height != pixelsh) {
 			OnScreenResize();
 		}
