@@ -55,6 +55,27 @@ public class GameTests : IClassFixture<HostedGame>
 		Assert.NotNull(MasterUnits.GetClass("bando_bomb"));
 	}
 
+	[Fact]
+	public void APlayerJoinsATeamSpawnsFliesForwardAndSpectates()
+	{
+		MasterGame.mapID = "atrium";
+		MasterGame.ServerSetupZone();
+		World.Run(0.2f);
+		MasterPlayers.MakeTeamRequestAuto();
+		Assert.True(World.RunUntil(() => MasterPlayers.GetMyPlayer().unitScript != null, 15f), "no unit spawned");
+		Assert.True(MasterPlayers.GetMyTeamID() > 0);
+		Unit unit = MasterPlayers.GetMyPlayer().unitScript;
+		World.Run(0.5f);
+		Vector3 start = unit.GetPosition();
+		TextScreen.KeyHold("W", 1f);
+		World.Run(1.5f);
+		Assert.True((unit.GetPosition() - start).magnitude > 3f, "the unit did not move");
+		MasterConsole.DraftMessage("/spec");
+		World.Run(0.5f);
+		Assert.Equal(0, MasterPlayers.GetMyTeamID());
+		Assert.False(unit);
+	}
+
 	// A second process of the game, started as a user would, with its own settings folder and commands on its input.
 	static Process Client(string inc_commands)
 	{

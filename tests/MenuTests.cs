@@ -47,6 +47,9 @@ public class MenuTests
 		World.Click("Submarines");
 		Assert.Contains("Submarine Classes", World.Screen());
 		Assert.Contains("Battlefish*", World.Screen());
+		World.Click("Yamati");
+		Assert.Contains(World.Screen(), t => t == "Login to Unlock" || t == "Not enough tokens to unlock.");
+		Assert.DoesNotContain("Select Class", World.Screen());
 	}
 
 	[Fact]
