@@ -66,6 +66,7 @@ public class CoreTests
 		tween.tweenStartAfter = 0;
 		tween.tweenDuration = 1;
 		tween.tweenFrameOnFinish = 1;
+		tween.screenOnly = 0;
 		tween.positions = new[] { Vector3.zero, new Vector3(10, 0, 0) };
 		World.Run(0.5f);
 		Assert.InRange(ob.transform.position.x, 3f, 7f);

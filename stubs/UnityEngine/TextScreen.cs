@@ -58,8 +58,10 @@ namespace UnityEngine {
 			List<Shown> hits = all.Where(s => s.text == text).ToList();
 			if (hits.Count == 0) hits = all.Where(s => s.text.Contains(text)).ToList();
 			if (hits.Count == 0) return false;
-			Shown hit = hits.FirstOrDefault(s => Chain(s.go).Any(g => g.components.Any(c => c is IEventSystemHandler))) ?? hits[0];
-			GameObject go = hit.go;
+			Shown hit = hits.FirstOrDefault(s => Chain(s.go).Any(g => g.components.Any(c => c is IEventSystemHandler)));
+			// A text without handlers of its own is clicked where it shows: what the cameras see at that point takes it.
+			GameObject go = hit != null ? hit.go : Under(hits[0].pos.x, hits[0].pos.y) ?? hits[0].go;
+			hit = hit ?? hits[0];
 			Input.mousePosition = new Vector3(hit.pos.x, hit.pos.y, 0f);
 			Input.Hold(KeyCode.Mouse0 + button, 0f);
 			PointerEventData data = new PointerEventData { button = (PointerEventData.InputButton)button, position = new Vector2(hit.pos.x, hit.pos.y), clickCount = 1 };
@@ -76,15 +78,18 @@ namespace UnityEngine {
 		// top camera hits): pointer exit for what it leaves, pointer enter for what it comes to.
 		public static void Hover(float x, float y) {
 			Input.mousePosition = new Vector3(x, y, 0f);
-			GameObject target = null;
+			SetHover(Under(x, y), new PointerEventData { position = new Vector2(x, y) });
+		}
+
+		static GameObject Under(float x, float y) {
 			foreach (Camera cam in Cameras()) {
 				Rect r = cam.pixelRect;
 				if (x < r.x || y < r.y || x > r.x + r.width || y > r.y + r.height) continue;
 				Ray ray = cam.ScreenPointToRay(new Vector3(x, y, 0f));
 				RaycastHit[] rh = Physics.RaycastAll(ray.origin, ray.direction, cam.farClipPlane, cam.cullingMask);
-				if (rh.Length > 0) { target = rh.OrderBy(h => h.distance).First().collider.gameObject; break; }
+				if (rh.Length > 0) return rh.OrderBy(h => h.distance).First().collider.gameObject;
 			}
-			SetHover(target, new PointerEventData { position = new Vector2(x, y) });
+			return null;
 		}
 		public static void MouseMove(float x, float y) { Hover(x, y); }
 
