@@ -182,12 +182,11 @@ static class MasterServer
 			res["success"] = 1;
 			return res;
 		case "get_server_token": {
-			string old;
-			if (userToken.TryGetValue(me.id, out old)) serverTokens.Remove(old);
-			string t = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+			// A user keeps one token, pointed at the server last asked for, so a second request doesn't void the first.
+			string t;
+			if (!userToken.TryGetValue(me.id, out t)) userToken[me.id] = t = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
 			string serId = Get(form, "ser_id");
 			serverTokens[t] = new ServerToken { uid = me.id, serId = serId, ip = ip };
-			userToken[me.id] = t;
 			res["public_ip"] = ip;
 			GameServer s;
 			if (servers.TryGetValue(serId, out s)) res["server_data"] = s.listing;
