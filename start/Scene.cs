@@ -27,8 +27,9 @@ public static class Scene
 		Root("MasterUtils", typeof(NetworkView), typeof(MasterUtils));
 		Root("MasterAudio", typeof(MasterAudio));
 		Root("Data", typeof(DataUnits), typeof(DataUtils), typeof(DataZones));
-		Root("UIPlayerList", typeof(UIPlayerList));
-		// The HUD under the UI root: the join-a-team button, the player unit's hull and energy, its utility slots.
+		// The HUD under the UI root: the player list (top right), the join-a-team button, the player unit's hull and energy,
+		// its utility slots.
+		Hud("UIPlayerList", typeof(UIPlayerList)).transform.localPosition = new Vector3((MasterUI.GetUIWidth() - 300f) * 0.1f, MasterUI.GetUIHeight() * 0.1f - 6f, 0f);
 		Hud("UIJoinHelper", typeof(MeshRenderer), typeof(UITooltipHover), typeof(UIJoinHelper));
 		Hud("UIHullText", typeof(TextMesh), typeof(MeshRenderer), typeof(UITooltipHover), typeof(UIHullText));
 		Hud("UIEnerText", typeof(TextMesh), typeof(MeshRenderer), typeof(UITooltipHover), typeof(UIEnerText));
