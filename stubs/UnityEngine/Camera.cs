@@ -16,13 +16,7 @@ namespace UnityEngine {
 
 		// The enabled camera tagged "MainCamera" in the scene.
 		public static Camera main {
-			get {
-				foreach (GameObject go in GameObject.all.ToArray())
-					if (go.activeInHierarchy && go.CompareTag("MainCamera"))
-						foreach (Component c in go.components)
-							if (c is Camera cam && cam.enabled) return cam;
-				return null;
-			}
+			get { return GameObject.AllComponents<Camera>(true).Find(c => c.enabled && c.gameObject.CompareTag("MainCamera")); }
 		}
 
 		public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); } }

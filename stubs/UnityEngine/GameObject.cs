@@ -9,6 +9,16 @@ public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 public sealed class GameObject : Object
 {
 	internal static readonly List<GameObject> all = new List<GameObject>();	// live scene objects
+
+	// Every component of type T on the live scene objects (on the active ones only, with inc_active).
+	internal static List<T> AllComponents<T>(bool inc_active) where T : Component
+	{
+		var l = new List<T>();
+		foreach (GameObject g in all.ToArray())
+			if (!inc_active || g.activeInHierarchy)
+				foreach (Component c in g.components) if (c is T t) l.Add(t);
+		return l;
+	}
 	internal static bool buildingAsset;	// set while Resources builds a prefab asset
 	internal bool isAsset;
 	internal readonly List<Component> components = new List<Component>();

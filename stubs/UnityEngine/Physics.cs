@@ -47,14 +47,8 @@ public static class Physics
 		else { ignored.Remove((collider1, collider2)); ignored.Remove((collider2, collider1)); }
 	}
 
-	static List<Collider> Colliders(int layerMask)
-	{
-		var l = new List<Collider>();
-		foreach (var g in GameObject.all)
-			if ((layerMask & (1 << g.layer)) != 0 && g.activeInHierarchy)
-				foreach (var c in g.components) if (c is Collider col && col.enabled) l.Add(col);
-		return l;
-	}
+	static List<Collider> Colliders(int layerMask) =>
+		GameObject.AllComponents<Collider>(true).FindAll(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0);
 
 	public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
 		Colliders(layerMask).FindAll(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();

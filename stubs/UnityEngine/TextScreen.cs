@@ -19,10 +19,7 @@ namespace UnityEngine {
 		class Shown { public string text; public GameObject go; public Vector3 pos; }
 
 		static List<Camera> Cameras() {
-			List<Camera> cams = new List<Camera>();
-			foreach (GameObject g in GameObject.all.ToArray())
-				if (g.activeInHierarchy) foreach (Component c in g.components) if (c is Camera cam && cam.enabled) cams.Add(cam);
-			return cams.OrderByDescending(c => c.depth).ToList();
+			return GameObject.AllComponents<Camera>(true).Where(c => c.enabled).OrderByDescending(c => c.depth).ToList();
 		}
 
 		// Every text showing now, top to bottom (screen y, through the top camera that draws its layer), then left to right.
