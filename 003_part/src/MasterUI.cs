@@ -113,6 +113,18 @@ public class MasterUI : MonoBehaviour {
 		return textMesh;
 	}
 
+	/// <summary>
+	/// A transparent plane on a new child of inc_parent with its layer, the background of a menu, item or tooltip.
+	/// </summary>
+	public static GameObject NewBackground(GameObject inc_parent, string inc_name) {
+		GameObject bgOb = new GameObject(inc_name);
+		bgOb.layer = inc_parent.layer;
+		bgOb.Localize(inc_parent);
+		bgOb.AddComponent<MeshFilter>().mesh = MeshGenPlane.CreatePlane();
+		bgOb.AddComponent<MeshRenderer>().material = MaterialHelper.CreateMaterialTransparent();
+		return bgOb;
+	}
+
 	private static Transform NewTrans(string inc_name, Transform inc_parent) {
 		GameObject ob = new GameObject(inc_name);
 		ob.layer = MasterGame.GetLayer("ui");

@@ -227,11 +227,7 @@ public class UIMenuFrame : MonoBehaviour {
 		float top = (alignY < 0f ? (uiH - frameH) / 2f : alignY * uiH) + offsetY;
 		transform.localPosition = new Vector3(left * 0.1f, (uiH - top) * 0.1f, -2f * (openFrames.IndexOf(this) + 1));
 		if (bgOb == null) {
-			bgOb = new GameObject(gameObject.name + "_bg");
-			bgOb.layer = gameObject.layer;
-			bgOb.Localize(gameObject);
-			bgOb.AddComponent<MeshFilter>().mesh = MeshGenPlane.CreatePlane();
-			bgOb.AddComponent<MeshRenderer>().material = MaterialHelper.CreateMaterialTransparent();
+			bgOb = MasterUI.NewBackground(gameObject, gameObject.name + "_bg");
 			SetBgColor(bgColor);
 		}
 		bgOb.transform.localPosition = new Vector3(frameW * 0.05f, -frameH * 0.05f, 1f);

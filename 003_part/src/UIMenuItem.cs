@@ -193,11 +193,7 @@ public class UIMenuItem : MonoBehaviour, IPointerDownHandler, IPointerClickHandl
 			row == 0 ? -pad : row == 1 ? height / -2f : pad - height,
 			-0.2f);
 		if (createBg > 0 && bgOb == null) {
-			bgOb = new GameObject(gameObject.name + "_bg");
-			bgOb.layer = gameObject.layer;
-			bgOb.Localize(gameObject);
-			bgOb.AddComponent<MeshFilter>().mesh = MeshGenPlane.CreatePlane();
-			bgOb.AddComponent<MeshRenderer>().material = MaterialHelper.CreateMaterialTransparent();
+			bgOb = MasterUI.NewBackground(gameObject, gameObject.name + "_bg");
 			RefreshBg();
 		} else if (createBg < 1 && bgOb != null) {
 			Destroy(bgOb);

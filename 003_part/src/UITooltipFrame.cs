@@ -32,13 +32,8 @@ public class UITooltipFrame : MonoBehaviour {
 	void Awake() {
 		textMesh = MasterUI.NewTextMesh(gameObject, "tooltip_text");
 
-		bgOb = new GameObject("tooltip_bg");
-		bgOb.layer = gameObject.layer;
-		bgOb.Localize(gameObject);
-		bgOb.AddComponent<MeshFilter>().mesh = MeshGenPlane.CreatePlane();
-		MeshRenderer bgRender = bgOb.AddComponent<MeshRenderer>();
-		bgRender.material = MaterialHelper.CreateMaterialTransparent();
-		bgRender.material.SetColor("_Color", new Color(0.02f, 0.02f, 0.03f, 0.88f));
+		bgOb = MasterUI.NewBackground(gameObject, "tooltip_bg");
+		bgOb.GetComponent<MeshRenderer>().material.SetColor("_Color", new Color(0.02f, 0.02f, 0.03f, 0.88f));
 	}
 
 	void LateUpdate() {
