@@ -7,7 +7,7 @@ using UnityEngine;
 
 /// <summary>
 /// The start: builds the main scene's root objects and runs the engine stand-in's loop in real time, taking
-/// commands on standard input: screen, click TEXT, key NAME [SECONDS], type TEXT (\\n Return, \\b Backspace), mouse X Y,
+/// commands on standard input: screen, objects TEXT, click TEXT, key NAME [SECONDS], type TEXT (\\n Return, \\b Backspace), mouse X Y,
 /// wait SECONDS, quit.
 /// The master service's address comes from the launch parameter master=URL or the environment variable MASTER_URL.
 /// </summary>
@@ -39,6 +39,7 @@ public static class Program
 					{
 						case "": break;
 						case "screen": foreach (string t in TextScreen.Texts()) Console.WriteLine(t); Console.WriteLine("--"); break;
+						case "objects": foreach (string o in TextScreen.Objects(rest)) Console.WriteLine(o); Console.WriteLine("--"); break;
 						case "click": if (!TextScreen.Click(rest)) Console.WriteLine("no such text: " + rest); break;
 						case "key": { string[] k = rest.Split(' '); TextScreen.KeyHold(k[0], k.Length > 1 ? Num(k[1]) : 0.1f); } break;
 						case "type": TextScreen.Type(rest.Replace("\\n", "\n").Replace("\\b", "\b")); break;

@@ -48,6 +48,12 @@ namespace UnityEngine {
 		// The texts showing now, each once.
 		public static List<string> Texts() { return Scan().Select(s => s.text).Distinct().ToList(); }
 
+		// The live scene objects whose name holds the given text, with where they are: what a player would see drawn.
+		public static List<string> Objects(string text) {
+			return GameObject.all.Where(g => g != null && g.activeInHierarchy && g.name.Contains(text))
+				.Select(g => g.name + " " + g.transform.position).ToList();
+		}
+
 		// Clicks the shown text equal to (or else containing) the given text: the mouse goes there, enters, presses and releases
 		// (pointer down, up, click) and leaves. An object with no pointer handlers in its line of parents gets "OnClick" (NGUI style).
 		public static bool Click(string text, int button = 0) {
