@@ -54,6 +54,7 @@ public static class Scene
 		GameObject ob = Root(inc_name, inc_scripts);
 		ob.layer = MasterGame.GetLayer("ui");
 		ob.transform.parent = MasterUI.uiTrans;
+		ob.transform.localRotation = Quaternion.identity;
 		return ob;
 	}
 

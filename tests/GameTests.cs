@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -76,28 +75,11 @@ public class GameTests : IClassFixture<HostedGame>
 		Assert.False(unit);
 	}
 
-	// A second process of the game, started as a user would, with its own settings folder and commands on its input.
-	static Process Client(string inc_commands)
-	{
-		string prefs = Path.Combine(Path.GetTempPath(), "game-tests-client-" + Environment.ProcessId);
-		Directory.CreateDirectory(prefs);
-		var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Start.dll") + " connect-localhost:" + HostedGame.port) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-		info.Environment["GAME_PREFS_DIR"] = prefs;
-		Process p = Process.Start(info);
-		p.OutputDataReceived += delegate { };
-		p.ErrorDataReceived += delegate { };
-		p.BeginOutputReadLine();
-		p.BeginErrorReadLine();
-		p.StandardInput.Write(inc_commands);
-		p.StandardInput.Flush();
-		return p;
-	}
-
 	[Fact]
 	public void AClientJoinsChatsAndLeaves()
 	{
 		int before = MasterPlayers.GetPlayersReal().Count;
-		Process client = Client("wait 9\nkey Return\nwait 0.5\ntype hello host\\n\nwait 2\nquit\n");
+		Process client = World.Client("wait 9\nkey Return\nwait 0.5\ntype hello host\\n\nwait 2\nquit\n", new List<string>());
 		Assert.True(World.RunUntil(() => MasterPlayers.GetPlayersReal().Count == before + 1, 20f), "the client did not join");
 		Assert.True(World.RunUntil(() => MasterConsole.messagesReceived.Values.Any(m => m.Contains("hello host")), 20f), "the chat did not arrive");
 		Assert.True(World.RunUntil(() => MasterPlayers.GetPlayersReal().Count == before, 20f), "the client was not removed");

@@ -47,6 +47,7 @@ public class MasterGame : MonoBehaviour
 		utilsTrans = NewRoot("utils");
 		effectsDebrisOb = new GameObject("debris");
 		effectsDebrisOb.transform.parent = effectsTrans;
+		UnitDebris.effectsDebrisTrans = effectsDebrisOb.transform;
 	}
 
 	private Transform NewRoot(string inc_name)
@@ -74,6 +75,7 @@ public class MasterGame : MonoBehaviour
 	// Server: a player on a team without a unit is spawned by the zone, respawnDelay after dying.
 	void Update()
 	{
+		UnitDebris.HandleCuts();   // the pieces of destroyed units' models, cut on worker threads
 		if (!Network.isServer || loadedZone == null || loadedZone.callbackSpawnPlayer == null || MasterTime.updates % 15 != 0) { return; }
 		foreach (SubPlayer player in MasterPlayers.GetPlayersReal())
 		{

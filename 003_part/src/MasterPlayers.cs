@@ -494,7 +494,7 @@ public class MasterPlayers : MonoBehaviour
 				return;
 		}
 		
-		float inc_time_scale = (float)((double)inc_params["timescale"]);
+		float inc_time_scale = MaterialHelper.ParseFloat(inc_params["timescale"]); // a whole scale (2) comes as an int
 		
 		SubPlayer admin_player = GetPlayer(inc_requestor);
 		if(admin_player != null && admin_player.GetPermission("admin") > 0 && inc_time_scale > 0 && inc_time_scale < 99)
@@ -561,6 +561,10 @@ public class MasterPlayers : MonoBehaviour
 		if(inc_requestor == 0 || (player_requestor != null && player_requestor.GetPermission("ban") > 0))
 		{
 			MasterSettings.Unban(inc_address);
+			
+			// send new banlist to admins
+			foreach(SubPlayer other_player in GetPlayersListPermission("ban"))
+				SendBanList(other_player.playerID);
 		}
 	}
 	
@@ -1313,7 +1317,7 @@ public class MasterPlayers : MonoBehaviour
 			{
 				SubPlayer p = (SubPlayer)o.Value;
 				thisNetView.RPC("AddPlayer", player, new object[]{p.playerID, p.playerName, p.color, p.teamID, p.hidden});
-				thisNetView.RPC("SetPlayerScore", player, new object[]{p.playerID, "point", p.GetScore(string.Empty)});
+				thisNetView.RPC("SetPlayerScore", player, new object[]{p.playerID, "point", p.GetScore("point")});
 				
 				if(p.steamID != string.Empty)
 				{

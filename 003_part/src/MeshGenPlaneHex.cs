@@ -145,8 +145,7 @@ public class MeshGenPlaneHex : MonoBehaviour
                 }
             }
         }
-		// Only the first triangles.Length entries are filled; the remaining two thirds stay zero.
-		Vector3[] finalVertices = new Vector3[triangles.Length*3];
+		Vector3[] finalVertices = new Vector3[triangles.Length];
 		int[] finalTriangles = new int[triangles.Length];
 		int iter = -1;
 		foreach (int val in triangles)

@@ -382,8 +382,8 @@ public class MeshGenPlaneWaves : MonoBehaviour
 			}
 			
 			// Each triangle corner gets its own vertex, so shared edges do not smooth together and
-			// RecalculateNormals gives flat faces; 3x the length leaves unused room.
-			Vector3[] newVertices = new Vector3[this.triangles.Length*3];
+			// RecalculateNormals gives flat faces.
+			Vector3[] newVertices = new Vector3[this.triangles.Length];
 			
 			int[] newTriI;
 			if(tiReset) {

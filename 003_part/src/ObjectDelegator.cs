@@ -2,8 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// Runs a DelegateGameObject later: after a delay (DelegateDelay), or when the object it sits on goes, handing
-/// the callback that object: invokeOnDestroy 1 whenever the object is destroyed, 2 once when its unit is
-/// destroyed in play (the unit's "Destroying" message), not when it is cleared away silently.
+/// the callback that object: invokeOnDestroy 1 once when its unit begins to be destroyed in any mode (the unit's
+/// "Destroying" message; floral harbor's carrier then checks the hulls) or else when the object is destroyed,
+/// 2 once when its unit is destroyed in play, not when it is cleared away silently.
 /// </summary>
 public class ObjectDelegator : MonoBehaviour
 {
@@ -35,7 +36,7 @@ public class ObjectDelegator : MonoBehaviour
 
 	void Destroying(string inc_mode)
 	{
-		if (invokeOnDestroy != 2 || inc_mode == "silent" || callback == null) { return; }
+		if (invokeOnDestroy < 1 || (invokeOnDestroy == 2 && inc_mode == "silent") || callback == null) { return; }
 		DelegateGameObject del = callback;
 		callback = null;
 		del(gameObject);

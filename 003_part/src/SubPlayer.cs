@@ -380,6 +380,8 @@ public class SubPlayer : MonoBehaviour {
 
 
 		SetPermission (inc_permission, inc_value);
+		// a player who may ban gets the server's ban list (ban_dict, which MenuHost's Edit Ban List shows)
+		if (GetPermission ("ban") > 0) { MasterPlayers.SendBanList (playerID); }
 
 		if( IsConnected ())
 		{

@@ -26,9 +26,11 @@ public class SubZone : MonoBehaviour
 		return color;
 	}
 
+	// A zone without a menu of its own (bando, airship, dueling ring) opens the team list.
 	public void OpenZoneMenu()
 	{
 		if (openZoneMenu != null) { openZoneMenu(gameObject); }
+		else { MenuTeam.Open(); }
 	}
 
 	public void OnUtilSpawn(GameObject inc_ob)

@@ -281,8 +281,7 @@ public class UtilUnitMover : MonoBehaviour
         if (traveling > 0)
         {
             // For mode 1 this is the offset to the goal; mode 2 replaces it with the unit
-            // direction to the current waypoint, so the stop test below compares a length of 1 and
-            // is then always within any radius of 1 or more.
+            // direction to the current waypoint and stops at the path's last waypoint instead.
             Vector3 vector = moveTo - ownerTrans.position;
             if (traveling == 1)
             {
@@ -329,7 +328,7 @@ public class UtilUnitMover : MonoBehaviour
                     }
                 }
             }
-            if (vector.sqrMagnitude < moveToProx * moveToProx && moveToList.Count == 0)
+            if (traveling == 1 && vector.sqrMagnitude < moveToProx * moveToProx && moveToList.Count == 0)
             {
                 StopMoving();
             }

@@ -17,6 +17,12 @@ public class Wall : MonoBehaviour
 	private Vector3 scanPos;
 	private double scanTime = -1;
 
+	// Every wall sits on the wall layer, which the movers, aimers, area effects and spawners test against.
+	void Awake()
+	{
+		gameObject.layer = MasterGame.GetLayer("wall");
+	}
+
 	public int AffectsUnit(Unit inc_unit)
 	{
 		if (inc_unit == null || IsOwner(inc_unit.gameObject)) { return 0; }

@@ -17,11 +17,11 @@ namespace UnityEngine {
 		}
 		public Material sharedMaterial { get { return Mats()[0]; } set { mats = new[] { value }; own = new bool[1]; } }
 		public Material[] sharedMaterials { get { return (Material[])Mats().Clone(); } set { mats = (Material[])value.Clone(); own = new bool[mats.Length]; } }
-		// Reading material(s) gives this renderer its own copies of the shared ones, as the engine does.
-		public Material material { get { return Own(0); } set { mats = new[] { value }; own = new[] { true }; } }
+		// Reading material(s) gives this renderer its own copies of the shared ones, as the engine does; setting them sets the shared ones.
+		public Material material { get { return Own(0); } set { sharedMaterial = value; } }
 		public Material[] materials {
 			get { for (int i = 0; i < Mats().Length; i++) Own(i); return (Material[])mats.Clone(); }
-			set { mats = (Material[])value.Clone(); own = new bool[mats.Length]; for (int i = 0; i < own.Length; i++) own[i] = true; }
+			set { sharedMaterials = value; }
 		}
 		Material Own(int i) {
 			Mats();

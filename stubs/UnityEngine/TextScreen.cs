@@ -62,8 +62,10 @@ namespace UnityEngine {
 			if (hits.Count == 0) hits = all.Where(s => s.text.Contains(text)).ToList();
 			if (hits.Count == 0) return false;
 			Shown hit = hits.FirstOrDefault(s => Chain(s.go).Any(g => g.components.Any(c => c is IEventSystemHandler)));
-			// A text without handlers of its own is clicked where it shows: what the cameras see at that point takes it.
-			GameObject go = hit != null ? hit.go : Under(hits[0].pos.x, hits[0].pos.y) ?? hits[0].go;
+			// A text without handlers of its own is clicked where it shows: on its child that takes the pointer (a row's
+			// background drawn under it), else what the cameras see at that point.
+			GameObject go = hit != null ? hit.go : hits[0].go.GetComponentsInChildren<Transform>().Select(t => t.gameObject)
+				.FirstOrDefault(g => g.components.Any(c => c is IEventSystemHandler)) ?? Under(hits[0].pos.x, hits[0].pos.y) ?? hits[0].go;
 			hit = hit ?? hits[0];
 			Input.mousePosition = new Vector3(hit.pos.x, hit.pos.y, 0f);
 			Input.Hold(KeyCode.Mouse0 + button, 0f);
