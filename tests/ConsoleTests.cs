@@ -99,6 +99,14 @@ public class ConsoleTests : IClassFixture<HostedGame>
 		MasterPlayers.thisScript.RemovePlayer(41);
 		World.Run(0.1f);
 		Assert.DoesNotContain("Bot41 7", World.Screen());
+		// a player who joins later is sent everyone's score
+		SubPlayer me = MasterPlayers.GetMyPlayer();
+		me.SetScore("point", 5);
+		var output = new List<string>();
+		Process client = World.Client("wait 10\nscreen\nquit\n", output);
+		Assert.True(World.RunUntil(() => client.HasExited, 30f), "the client did not finish");
+		me.SetScore("point", 0);
+		Assert.Contains("\n" + me.GetName() + " 5\n", World.Out(output));
 	}
 
 	[Fact]

@@ -106,6 +106,8 @@ public class ZoneTests : IClassFixture<HostedGame>
 	public void AtriumDropsItsPowerupsEveryFifteenSecondsInPlaceOfTheLast()
 	{
 		World.Load<zone_atrium>("atrium");
+		MasterUnits.ClearUnits();
+		MasterUtils.ClearUtils();
 		World.Run(15.2f);
 		List<Utility> first = MasterUtils.util_dict.Values.Where(u => u).ToList();
 		Vector3[] drops = { new Vector3(38, 10, -32.5f), new Vector3(-38, 10, -32.5f), new Vector3(0, 10, 6), new Vector3(0, 10, 32) };
