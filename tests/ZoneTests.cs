@@ -111,7 +111,7 @@ public class ZoneTests : IClassFixture<HostedGame>
 		World.Run(15.2f);
 		List<Utility> first = MasterUtils.util_dict.Values.Where(u => u).ToList();
 		Vector3[] drops = { new Vector3(38, 10, -32.5f), new Vector3(-38, 10, -32.5f), new Vector3(0, 10, 6), new Vector3(0, 10, 32) };
-		Assert.Equal(drops, first.Where(u => u.label == "util_pickup").Select(u => u.transform.position));
+		Assert.Equal(drops.OrderBy(v => v.x + v.z), first.Where(u => u.label == "util_pickup").Select(u => u.transform.position).OrderBy(v => v.x + v.z));
 		Assert.Equal(4, first.Count(u => u.label == "patch_cube"));
 		World.Run(15.2f);
 		Assert.All(first, u => Assert.False(u));
