@@ -26,7 +26,7 @@ public class SubZone : MonoBehaviour
 		return color;
 	}
 
-	// A zone without a menu of its own (bando, airship, dueling ring) opens the team list.
+	// A zone without a menu of its own (bando, airship, dueling ring, hyper threaders, oragami) opens the team list.
 	public void OpenZoneMenu()
 	{
 		if (openZoneMenu != null) { openZoneMenu(gameObject); }
