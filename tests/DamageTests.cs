@@ -58,15 +58,14 @@ public class DamageTests : IClassFixture<HostedGame>
 	public void MyUnitSoundsItsHullWarningWhenItsHullDropsLow()
 	{
 		Unit me = Me();
-		World.RunUntil(() => MasterTime.localTime > me.hullScript.warningAudioMinDelay, 15f);   // the delay runs from 0 on the real clock
+		me.hullScript.warningAudioLastPlayed = -me.hullScript.warningAudioMinDelay;   // no warning in the last delay
 		me.hullScript.ApplyDamage(me.hullScript.hull - 20f, MyShot(me, OtherTeam(me)).gameObject);
 		World.Run(0.1f);
 		Assert.False(me.hullScript.warningAudioSource);
 		me.hullScript.ApplyDamage(10f, MyShot(me, OtherTeam(me)).gameObject);
 		World.Run(0.1f);
 		Assert.True(me.hullScript.warningAudioSource && me.hullScript.warningAudioSource.isPlaying, "no warning");
-		MasterUnits.ClearUnits();
-		World.Run(0.2f);
+		me.hullScript.SetHull(me.hullScript.maxHull);
 	}
 
 	[Fact]
