@@ -130,6 +130,7 @@ public class DamageTests : IClassFixture<HostedGame>
 	public void DrivingOverAPickupPutsItsUtilityInAFreeSlotOnceForAnUnstackableOne()
 	{
 		Unit me = Me();
+		MasterUtils.ClearUtils();   // no other pickups on the way
 		int slots = me.slotMan.slotScripts.Count(s => s != null);
 		Utility pickup = MasterUtils.CreateUtil("util_pickup", -1, -1, -1, me.GetPosition() + Vector3.forward * 5f, 0f, Vector3.zero, "torcan").GetComponent<Utility>();
 		World.Run(0.2f);
