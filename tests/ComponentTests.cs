@@ -8,18 +8,14 @@ public class ComponentTests : IClassFixture<HostedGame>
 	[Fact]
 	public void ZoneGeneratorsBuildTheMeshesTheirParametersGive()
 	{
-		MasterGame.mapID = "bando";
-		MasterGame.ServerSetupZone();
-		World.Run(0.2f);
+		World.Load<SubZone>("bando");
 		MeshGenTorus[] tori = GameObject.Find("areas").GetComponentsInChildren<MeshGenTorus>(true);
 		Assert.NotEmpty(tori);
 		foreach (MeshGenTorus t in tori) {
 			Assert.Equal(t.bands * t.bandFaces * 6, t.thisMeshFilt.sharedMesh.vertexCount);
 			Assert.Equal(t.bands * t.bandFaces * 6, t.thisMeshFilt.sharedMesh.triangles.Length);
 		}
-		MasterGame.mapID = "atrium";
-		MasterGame.ServerSetupZone();
-		World.Run(0.2f);
+		World.Load<SubZone>("atrium");
 		MeshGenPlaneHex hex = GameObject.Find("terrain_plane").GetComponent<MeshGenPlaneHex>();
 		Mesh mesh = hex.GetComponent<MeshFilter>().sharedMesh;
 		Assert.Equal(10 * 10 * 6, mesh.vertexCount);

@@ -8,7 +8,7 @@ public class DamageTests : IClassFixture<HostedGame>
 	// My unit in the zone (joined to a team as the Auto Join button does), facing +z.
 	static Unit Me(string inc_zone = "atrium")
 	{
-		if (MasterGame.loadedZone.id != inc_zone) { MasterUnits.ClearUnits(); MasterGame.mapID = inc_zone; MasterGame.ServerSetupZone(); World.Run(0.2f); }
+		if (MasterGame.loadedZone.id != inc_zone) { MasterUnits.ClearUnits(); World.Load<SubZone>(inc_zone); }
 		if (MasterPlayers.GetMyTeamID() < 1) MasterPlayers.MakeTeamRequestAuto();
 		Assert.True(World.RunUntil(() => MasterPlayers.GetMyPlayer().unitScript != null, 15f), "no unit spawned");
 		World.Run(0.3f);

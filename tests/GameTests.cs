@@ -46,9 +46,7 @@ public class GameTests : IClassFixture<HostedGame>
 	[Fact]
 	public void SettingUpAZoneLoadsItAndTellsItsScriptTheMapLoaded()
 	{
-		MasterGame.mapID = "bando";
-		MasterGame.ServerSetupZone();
-		World.Run(0.2f);
+		World.Load<SubZone>("bando");
 		Assert.Equal("bando", MasterGame.loadedZone.id);
 		Assert.NotNull(MasterGame.zoneObject.GetComponent<zone_bando>());
 		Assert.NotNull(MasterUnits.GetClass("bando_bomb"));
@@ -57,9 +55,7 @@ public class GameTests : IClassFixture<HostedGame>
 	[Fact]
 	public void APlayerJoinsATeamSpawnsFliesForwardAndSpectates()
 	{
-		MasterGame.mapID = "atrium";
-		MasterGame.ServerSetupZone();
-		World.Run(0.2f);
+		World.Load<SubZone>("atrium");
 		MasterPlayers.MakeTeamRequestAuto();
 		Assert.True(World.RunUntil(() => MasterPlayers.GetMyPlayer().unitScript != null, 15f), "no unit spawned");
 		Assert.True(MasterPlayers.GetMyTeamID() > 0);

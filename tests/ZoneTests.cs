@@ -152,9 +152,7 @@ public class ZoneTests : IClassFixture<HostedGame>
 	{
 		foreach (string[] zone in new[] { new[] { "atrium", "Zone - Atrium", "Powerups:" }, new[] { "bando", "Zone - Bando Bomb", "Teams:" } })
 		{
-			MasterGame.mapID = zone[0];
-			MasterGame.ServerSetupZone();
-			World.Run(0.2f);
+			World.Load<SubZone>(zone[0]);
 			UIMenuFrame.CloseFrames();
 			MenuMain.Open();
 			World.Run(0.1f);

@@ -380,8 +380,8 @@ public class SubPlayer : MonoBehaviour {
 
 
 		SetPermission (inc_permission, inc_value);
-		// a player who may ban gets the server's ban list (ban_dict, which MenuHost's Edit Ban List shows)
-		if (GetPermission ("ban") > 0) { MasterPlayers.SendBanList (playerID); }
+		// a player given the ban permission (or admin, which holds it) gets the server's ban list (ban_dict, which MenuHost's Edit Ban List shows)
+		if ((inc_permission == "ban" || inc_permission == "admin") && GetPermission ("ban") > 0) { MasterPlayers.SendBanList (playerID); }
 
 		if( IsConnected ())
 		{
