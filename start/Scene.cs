@@ -27,6 +27,7 @@ public static class Scene
 		Root("MasterUtils", typeof(NetworkView), typeof(MasterUtils));
 		Root("MasterAudio", typeof(MasterAudio));
 		Root("Data", typeof(DataUnits), typeof(DataUtils), typeof(DataZones));
+		Root("AstarPath", typeof(AstarPath));
 		// The HUD under the UI root: the player list (top right), the join-a-team button, the player unit's hull and energy,
 		// its utility slots.
 		Hud("UIPlayerList", typeof(UIPlayerList)).transform.localPosition = new Vector3((MasterUI.GetUIWidth() - 300f) * 0.1f, MasterUI.GetUIHeight() * 0.1f - 6f, 0f);

@@ -41,6 +41,31 @@ public class MenuTests
 		MenuHelpKeys.Toggle();
 	}
 
+	// A rebind shows the new key as soon as it is pressed; Escape cancels one and the key stays.
+	[Fact]
+	public void ControlsRebindAKeyAndShowIt()
+	{
+		World.Click("Settings");
+		World.Click("Controls");
+		World.Click("W");
+		Assert.Contains("PRESS KEY", World.Screen());
+		TextScreen.KeyHold("I", 0.05f);
+		World.Run(0.3f);
+		Assert.Equal("I", cInput.GetText("Forward", 1));
+		Assert.DoesNotContain("PRESS KEY", World.Screen());
+		World.Run(0.2f);
+		World.Click("I");
+		TextScreen.KeyHold("Escape", 0.05f);
+		World.Run(0.3f);
+		Assert.Contains("I", World.Screen());
+		Assert.DoesNotContain("PRESS KEY", World.Screen());
+		World.Run(0.2f);
+		World.Click("I");
+		TextScreen.KeyHold("W", 0.05f);
+		World.Run(0.3f);
+		Assert.Equal("W", cInput.GetText("Forward", 1));
+	}
+
 	[Fact]
 	public void ClassBrowserListsTheSelectableClasses()
 	{

@@ -278,11 +278,11 @@ public class MasterGame : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Asks the pathfinding library to rebuild its graph from the walls now in place. Its stand-in (Seeker) keeps
-	/// no graph and paths run straight, so there is nothing to rebuild.
+	/// Asks the pathfinding library to rebuild its graph from the walls now in place.
 	/// </summary>
 	public static void PathScan()
 	{
+		AstarPath.active.Scan();
 	}
 
 	public static GameObject GetZoneObject()

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 public partial class UIConsoleMessage : ITextShown {
 
-	// What the message shows, for the engine stand-in's text screen (the mesh itself is not drawn there).
+	// The text the message shows.
 	public string shownText { get { return otext; } }
 
 	/// <summary>

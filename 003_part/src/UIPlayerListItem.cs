@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class UIPlayerListItem : MonoBehaviour, ITextShown
 {
-	public string shownText { get { return nameText + (score != 0 ? " " + Mathf.Floor(score) : ""); } }   // for the engine stand-in's text screen: the name, and the score unless 0
+	public string shownText { get { return nameText + (score != 0 ? " " + Mathf.Floor(score) : ""); } }   // the text the row shows: the name, and the score unless 0
 	/// <summary>
 	/// Shared row height; rows are stacked at height * 0.1 units per position.
 	/// </summary>

@@ -1,5 +1,6 @@
 // Stand-in for the A* Pathfinding Project (namespace Pathfinding): nothing is known of the map, so a path runs
 // straight from start to end and is ready at once. Pathfinding.Ionic.Zip is only named in a using line.
+// AstarPath keeps no graph, so its Scan has nothing to rebuild.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -28,6 +29,13 @@ namespace Pathfinding
 			return p;
 		}
 	}
+}
+
+public class AstarPath : MonoBehaviour
+{
+	public static AstarPath active;
+	void Awake() { active = this; }
+	public void Scan() { }
 }
 
 namespace Pathfinding.Ionic.Zip

@@ -14,6 +14,7 @@ public static class cInput
 	static Binding scanTarget;
 	static int scanSlot;
 	static bool armed;
+	static cInputScanner scanner;	// made with the first key, so its Update runs before the menus' (which see the scan end)
 
 	// True from ChangeKey until the next key press is bound (Escape cancels).
 	public static bool scanning { get; private set; }
@@ -22,6 +23,7 @@ public static class cInput
 	public static void SetKey(string name, string primary, string secondary = "")
 	{
 		Binding b;
+		if (scanner == null) scanner = new GameObject("cInput").AddComponent<cInputScanner>();
 		if (!byName.TryGetValue(name, out b)) {
 			b = new Binding { name = name };
 			keys.Add(b);
@@ -71,7 +73,6 @@ public static class cInput
 		scanTarget = keys[index];
 		scanSlot = input;
 		armed = false;
-		if (!scanning) new GameObject("cInput").AddComponent<cInputScanner>();
 		scanning = true;
 	}
 
@@ -111,8 +112,9 @@ public static class cInput
 	}
 
 	// Runs each frame while scanning: once every key is up (so the click that asked is not bound), the next key pressed is.
-	internal static void Scan(cInputScanner scanner)
+	internal static void Scan()
 	{
+		if (!scanning) return;
 		if (!armed) {
 			armed = true;
 			foreach (KeyCode k in Enum.GetValues(typeof(KeyCode))) if (k != KeyCode.None && Input.GetKey(k)) armed = false;
@@ -126,7 +128,6 @@ public static class cInput
 				PlayerPrefs.Save();
 			}
 			scanning = false;
-			UnityEngine.Object.Destroy(scanner.gameObject);
 			return;
 		}
 	}
@@ -134,5 +135,5 @@ public static class cInput
 
 internal class cInputScanner : MonoBehaviour
 {
-	void Update() { cInput.Scan(this); }
+	void Update() { cInput.Scan(); }
 }
