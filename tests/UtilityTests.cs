@@ -92,6 +92,25 @@ public class UtilityTests : IClassFixture<HostedGame>, IDisposable
 		}
 	}
 
+	// A joined client's unit is kept full by the server, loses the cost when the client fires from its key, and refills.
+	[Fact]
+	public void AClientsUnitSpendsAndRegainsEnergyOnTheServer()
+	{
+		Mine("battlefish", -60);
+		int before = MasterPlayers.GetPlayersReal().Count;
+		Process client = World.Client("wait 10\nclick Auto Join\nwait 5\nkey F\nwait 3\nquit\n", new List<string>());
+		try {
+			Assert.True(World.RunUntil(() => MasterPlayers.GetPlayersReal().Any(p => p.unitScript != null && p.unitScript.GetComponent<UnitEnergy>().energy == 100f && p.playerID != MasterPlayers.myID), 25f), "the client's unit is not full");
+			UnitEnergy ener = MasterPlayers.GetPlayersReal().First(p => p.playerID != MasterPlayers.myID).unitScript.GetComponent<UnitEnergy>();
+			Assert.True(World.RunUntil(() => ener.energy < 90f, 10f), "the client's shot cost nothing");
+			Assert.InRange(ener.energy, 80f, 90f);
+			Assert.True(World.RunUntil(() => ener.energy == 100f, 5f), "the energy did not refill");
+		} finally {
+			client.WaitForExit(20000);
+			World.RunUntil(() => MasterPlayers.GetPlayersReal().Count == before, 10f);
+		}
+	}
+
 	static float Fly(Unit inc_unit)
 	{
 		World.Run(2f);
