@@ -79,6 +79,22 @@ public class ZoneTests : IClassFixture<HostedGame>
 	}
 
 	[Fact]
+	public void AUnitDrivenAtTheBandoBallPushesItAlong()
+	{
+		zone_bando bando = World.Load<zone_bando>("bando");
+		Join(2);
+		Unit ball = Units("bando_bomb")[0];
+		Assert.True(World.RunUntil(() => !ball.GetComponent<Rigidbody>().isKinematic && ball.GetComponent<TransTween>().tweening == 0, 10f), "the ball did not rise");
+		ball.movementScript.TeleportTo(Vector3.up * 10);   // at the centre, on the units' plane
+		MyUnit().movementScript.TeleportTo(new Vector3(-10, 10, 0));   // Red faces the centre
+		TextScreen.KeyHold(cInput.GetText("Forward"), 2f);
+		World.Run(2f);
+		Assert.True(ball.GetPosition().x > 1f, "the ball did not move: " + ball.GetPosition());
+		Assert.True(MyUnit().GetPosition().x < ball.GetPosition().x, "the unit passed through the ball");
+		Leave();
+	}
+
+	[Fact]
 	public void AirshipControlGoesToTheLastTeamAtTheControlRoomAndHoldingItTakesTheShip()
 	{
 		zone_airship ship = World.Load<zone_airship>("airship");

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Physics (UnityEngine): the fixed physics step (bodies, joints, trigger and collision messages), ray and sphere queries on collider bounds, RaycastHit, Collision, ContactPoint.
+// Stand-in for the engine's Physics (UnityEngine): the fixed physics step (bodies, joints, trigger and collision messages, touching solid pairs pushed apart), ray and sphere queries on collider bounds, RaycastHit, Collision, ContactPoint.
 using System.Collections.Generic;
 
 namespace UnityEngine;
@@ -82,7 +82,7 @@ public static class Physics
 		return hits.ToArray();
 	}
 
-	// one fixed step, after the scripts' FixedUpdate: move bodies, hold jointed bodies, then tell touching pairs
+	// one fixed step, after the scripts' FixedUpdate: move bodies, hold jointed bodies, tell touching pairs, then push touching solid pairs apart
 	static void Step()
 	{
 		float dt = Time.fixedDeltaTime;
@@ -113,7 +113,7 @@ public static class Physics
 				bool trigger = a.isTrigger || b.isTrigger;
 				// collisions need a body moved by the simulation; triggers need any body
 				if (!trigger && ra.isKinematic && (rb is null || rb.isKinematic)) continue;
-				if (!boxes[i].Intersects(boxes[k]) || ignored.Contains((a, b))) continue;
+				if (!Meet(a.gameObject.layer, b.gameObject.layer) || !boxes[i].Intersects(boxes[k]) || ignored.Contains((a, b))) continue;
 				var key = touching.ContainsKey((b, a)) ? (b, a) : (a, b);
 				now[key] = trigger;
 			}
@@ -126,7 +126,55 @@ public static class Physics
 		}
 		foreach (var p in was)
 			if (p.Value && !now.ContainsKey(p.Key) && p.Key.Item1.Live && p.Key.Item2.Live) Tell(p.Key.Item1, p.Key.Item2, true, "Exit");
+		foreach (var p in now) if (!p.Value && !ignored.Contains(p.Key)) Separate(p.Key.Item1, p.Key.Item2);
 	}
+
+	// a solid pair moved out of each other along the shallowest face of their turned boxes, the push split by mass
+	// (kinematic bodies and static colliders don't move), and the velocity into each other taken away, reflected by
+	// the average bounciness
+	static void Separate(Collider a, Collider b)
+	{
+		if (!a.Live || !b.Live) return;
+		Rigidbody ra = Moved(a), rb = Moved(b);
+		float ia = ra is null ? 0f : 1f / (ra.mass > 0f ? ra.mass : 1f), ib = rb is null ? 0f : 1f / (rb.mass > 0f ? rb.mass : 1f);
+		if (ia + ib == 0f) return;
+		var (ca, xa, ea) = Box(a);
+		var (cb, xb, eb) = Box(b);
+		Vector3 d = ca - cb, n = Vector3.zero;	// n from b to a
+		float depth = float.MaxValue;
+		foreach (var u in new[] { xa[0], xa[1], xa[2], xb[0], xb[1], xb[2] }) {
+			float o = Reach(xa, ea, u) + Reach(xb, eb, u) - Mathf.Abs(Vector3.Dot(d, u));
+			if (o < depth) { depth = o; n = Vector3.Dot(d, u) >= 0f ? u : -u; }
+		}
+		if (depth <= 0f) return;
+		float vn = Vector3.Dot((ra is null ? Vector3.zero : ra.velocity) - (rb is null ? Vector3.zero : rb.velocity), n);
+		float j = vn < 0f ? -(1f + (a.material.bounciness + b.material.bounciness) * 0.5f) * vn / (ia + ib) : 0f;
+		if (!(ra is null)) { ra.position += ra.Free(n * (depth * ia / (ia + ib))); ra.velocity += ra.Free(n * (j * ia)); }
+		if (!(rb is null)) { rb.position -= rb.Free(n * (depth * ib / (ia + ib))); rb.velocity -= rb.Free(n * (j * ib)); }
+	}
+
+	// the collider as a box turned with its object: centre, axes, half sizes (a sphere as its world box)
+	static (Vector3, Vector3[], Vector3) Box(Collider c)
+	{
+		var t = c.transform;
+		if (c is SphereCollider) return (c.bounds.center, new[] { Vector3.right, Vector3.up, Vector3.forward }, c.bounds.extents);
+		Bounds l = c.Local;
+		Vector3 s = t.lossyScale;
+		return (t.TransformPoint(l.center), new[] { t.rotation * Vector3.right, t.rotation * Vector3.up, t.rotation * Vector3.forward },
+			Vector3.Scale(l.extents, new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z))));
+	}
+
+	// half the box's length along the axis u
+	static float Reach(Vector3[] x, Vector3 e, Vector3 u) =>
+		Mathf.Abs(e.x * Vector3.Dot(x[0], u)) + Mathf.Abs(e.y * Vector3.Dot(x[1], u)) + Mathf.Abs(e.z * Vector3.Dot(x[2], u));
+
+	// the body the simulation moves this collider with, if any
+	static Rigidbody Moved(Collider c) { var rb = c.body; return rb is null || rb.isKinematic ? null : rb; }
+
+	// the project's layer settings are not shipped; as the code uses them: units pass through units (one that stops
+	// others carries a wall, UnitWall), and a unit's debris capsule (layer only_debris) meets debris only
+	static readonly int unit = LayerMask.NameToLayer("unit"), onlyDebris = LayerMask.NameToLayer("only_debris"), debris = LayerMask.NameToLayer("debris");
+	static bool Meet(int la, int lb) => (la != unit || lb != unit) && (la != onlyDebris || lb == debris) && (lb != onlyDebris || la == debris);
 
 	static void Tell(Collider a, Collider b, bool trigger, string phase)
 	{

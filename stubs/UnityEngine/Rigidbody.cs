@@ -50,6 +50,13 @@ public class Rigidbody : Component
 
 	public void MovePosition(Vector3 position) => transform.position = position;
 
+	// v without the frozen position axes
+	internal Vector3 Free(Vector3 v)
+	{
+		for (int i = 0; i < 3; i++) if (((int)constraints & (2 << i)) != 0) v[i] = 0f;
+		return v;
+	}
+
 	// one fixed step: v += forces + gravity, drag, frozen axes, then move and turn
 	internal void Step(float dt)
 	{
