@@ -34,7 +34,7 @@ public class DamageTests : IClassFixture<HostedGame>
 	static void Fire() { TextScreen.KeyHold("R", 0.1f); }   // slot 3 (Use3): the battlefish's STINGER 3
 
 	[Fact]
-	public void MyShotCostsTheFoeHullShowsTheDamageAndEnoughHitsBreakItIntoDebrisThatClears()
+	public void MyShotCostsTheFoeHullShowsTheDamageAndEnoughHitsBreakItIntoAnExplosionAndDebrisThatClear()
 	{
 		Unit me = Me(), foe = Foe(me, OtherTeam(me));
 		string name = foe.gameObject.name;
@@ -47,10 +47,14 @@ public class DamageTests : IClassFixture<HostedGame>
 		foe.hullScript.SetHull(10f);
 		World.Run(0.6f);
 		Fire();
+		Vector3 at = foe.GetPosition();
 		Assert.True(World.RunUntil(() => !foe, 3f), "not destroyed");
 		Assert.True(World.RunUntil(() => TextScreen.Objects("Debris " + name).Any(), 2f), "no debris");
+		Assert.Contains("explosion(Clone) " + (at + Vector3.down * 0.666f), TextScreen.Objects("explosion"));
+		Assert.NotEmpty(TextScreen.Objects("turtle"));
 		World.Run(27f);
 		Assert.Empty(TextScreen.Objects("Debris " + name));
+		Assert.Empty(TextScreen.Objects("explosion(Clone)"));
 		MasterUnits.ClearUnits();
 	}
 
