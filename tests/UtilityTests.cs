@@ -180,6 +180,27 @@ public class UtilityTests : IClassFixture<HostedGame>, IDisposable
 	}
 
 	[Fact]
+	public void AClonedUtilityFiresTwoProjectilesSideBySide()
+	{
+		Unit me = Mine("e08");
+		Press(me, "dual_torcan", 0.05f);
+		List<string> shots = TextScreen.Objects("|Ut:ASSAULT TORCANS");
+		Assert.Equal(2, shots.Count);
+		Assert.NotEqual(shots[0].Substring(shots[0].LastIndexOf('(')), shots[1].Substring(shots[1].LastIndexOf('(')));
+	}
+
+	[Fact]
+	public void AnEffectOnMyUnitShowsItsIconInTheHudWhileItLasts()
+	{
+		Unit me = Mine("battlefish");
+		Assert.True(me.slotMan.PickupSlot(MasterUtils.GetUtilID("patch_cell"), 1));
+		Press(me, "patch_cell", 0.3f);
+		Assert.True(UIAffector.ContainsAffectorLabel("patch_cell_aff") > -1, "no icon");
+		World.Run(5f);
+		Assert.Equal(-1, UIAffector.ContainsAffectorLabel("patch_cell_aff"));
+	}
+
+	[Fact]
 	public void ASecondPressInsideTheSlotCooldownDoesNothing()
 	{
 		Unit me = Mine("battlefish");
