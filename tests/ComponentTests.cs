@@ -30,9 +30,10 @@ public class ComponentTests : IClassFixture<HostedGame>
 		MeshGenPlaneWaves waves = IntroOcean.instance.waver;
 		Vector3[] before = waves.thisMesh.vertices;
 		Color tint = IntroOcean.instance.waterMat.color;
-		Assert.Equal(2 * 2 * 6, before.Length);
+		Assert.Equal(6 * 6 * 6, before.Length);
 		World.Run(1.5f);
 		Assert.True(waves.thisMesh.vertices.Zip(before, (a, b) => (a - b).magnitude).Max() > 0.1f, "the water did not move");
+		Assert.Contains(waves.waves, w => w != null);
 		Assert.NotEqual(tint, IntroOcean.instance.waterMat.color);
 		IntroOcean.End();   // and the camera back as MasterGame.EndIntro leaves it
 		MasterCamera.rotationMode = 0;
