@@ -2,8 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Makes one more copy of a freshly spawned utility, moved by relPos (in its own axes) and turned by
-/// relRot degrees. Each machine makes its copies locally; the copy has no ID of its own, so when it
-/// is done it destroys only itself.
+/// relRot degrees. The machine that creates the utility makes the copies; a copy has no ID of its own,
+/// so when it is done it destroys only itself.
 /// </summary>
 public class UtilCloner : MonoBehaviour {
 
