@@ -100,8 +100,8 @@ public class UtilityTests : IClassFixture<HostedGame>, IDisposable
 		int before = MasterPlayers.GetPlayersReal().Count;
 		Process client = World.Client("wait 10\nclick Auto Join\nwait 5\nkey F\nwait 3\nquit\n", new List<string>());
 		try {
-			Assert.True(World.RunUntil(() => MasterPlayers.GetPlayersReal().Any(p => p.unitScript != null && p.unitScript.GetComponent<UnitEnergy>().energy == 100f && p.playerID != MasterPlayers.myID), 25f), "the client's unit is not full");
-			UnitEnergy ener = MasterPlayers.GetPlayersReal().First(p => p.playerID != MasterPlayers.myID).unitScript.GetComponent<UnitEnergy>();
+			UnitEnergy ener = null;
+			Assert.True(World.RunUntil(() => (ener = MasterPlayers.GetPlayersReal().Where(p => p.playerID != MasterPlayers.myID && p.unitScript != null).Select(p => p.unitScript.GetComponent<UnitEnergy>()).FirstOrDefault()) != null && ener.energy == 100f, 25f), "the client's unit is not full");
 			Assert.True(World.RunUntil(() => ener.energy < 90f, 10f), "the client's shot cost nothing");
 			Assert.InRange(ener.energy, 80f, 90f);
 			Assert.True(World.RunUntil(() => ener.energy == 100f, 5f), "the energy did not refill");
