@@ -1,4 +1,4 @@
-// Stand-in for the engine's Physics (UnityEngine): the fixed physics step (bodies, joints, trigger and collision messages, touching solid pairs pushed apart), ray and sphere queries on collider bounds, RaycastHit, Collision, ContactPoint.
+// Stand-in for the engine's Physics (UnityEngine): the fixed physics step (bodies, joints, trigger and collision messages, touching solid pairs pushed apart; pairs found by sweep and prune along x), ray and sphere queries on collider bounds, RaycastHit, Collision, ContactPoint.
 using System.Collections.Generic;
 
 namespace UnityEngine;
@@ -99,24 +99,19 @@ public static class Physics
 		foreach (var j in joints) j.Hold(held);
 		ignored.RemoveWhere(p => p.Item1.destroyed || p.Item2.destroyed);
 
-		int n = cols.Count;
 		var bodies = cols.ConvertAll(c => c.body);
 		var boxes = cols.ConvertAll(c => c.bounds);
 		var now = new Dictionary<(Collider, Collider), bool>();
-		for (int i = 0; i < n; i++) {
-			Rigidbody ra = bodies[i];
-			if (ra is null || !ra.detectCollisions) continue;
-			for (int k = 0; k < n; k++) {
-				Rigidbody rb = bodies[k];
-				if (k == i || ReferenceEquals(ra, rb) || (!(rb is null) && (k < i || !rb.detectCollisions))) continue;
-				Collider a = cols[i], b = cols[k];
-				bool trigger = a.isTrigger || b.isTrigger;
-				// collisions need a body moved by the simulation; triggers need any body
-				if (!trigger && ra.isKinematic && (rb is null || rb.isKinematic)) continue;
-				if (!Meet(a.gameObject.layer, b.gameObject.layer) || !boxes[i].Intersects(boxes[k]) || ignored.Contains((a, b))) continue;
-				var key = touching.ContainsKey((b, a)) ? (b, a) : (a, b);
-				now[key] = trigger;
-			}
+		foreach (var (i, k) in Overlaps(boxes, bodies)) {
+			Rigidbody ra = bodies[i], rb = bodies[k];
+			if (ra is null || !ra.detectCollisions || ReferenceEquals(ra, rb) || (!(rb is null) && (k < i || !rb.detectCollisions))) continue;
+			Collider a = cols[i], b = cols[k];
+			bool trigger = a.isTrigger || b.isTrigger;
+			// collisions need a body moved by the simulation; triggers need any body
+			if (!trigger && ra.isKinematic && (rb is null || rb.isKinematic)) continue;
+			if (!Meet(a.gameObject.layer, b.gameObject.layer) || !boxes[i].Intersects(boxes[k]) || ignored.Contains((a, b))) continue;
+			var key = touching.ContainsKey((b, a)) ? (b, a) : (a, b);
+			now[key] = trigger;
 		}
 		var was = touching;
 		touching = now;
@@ -127,6 +122,30 @@ public static class Physics
 		foreach (var p in was)
 			if (p.Value && !now.ContainsKey(p.Key) && p.Key.Item1.Live && p.Key.Item2.Live) Tell(p.Key.Item1, p.Key.Item2, true, "Exit");
 		foreach (var p in now) if (!p.Value && !ignored.Contains(p.Key)) Separate(p.Key.Item1, p.Key.Item2);
+	}
+
+	// the ordered pairs (i, k) of boxes, one of them on a body, whose spans along x overlap, in order of i then k: the
+	// boxes sorted by their lower x, each compared only with those that start before it ends (sweep and prune)
+	static List<(int, int)> Overlaps(List<Bounds> boxes, List<Rigidbody> bodies)
+	{
+		int n = boxes.Count;
+		var order = new int[n];
+		var lo = new float[n];
+		for (int i = 0; i < n; i++) { order[i] = i; lo[i] = boxes[i].min.x; }
+		System.Array.Sort(lo, order);
+		var pairs = new List<(int, int)>();
+		for (int p = 0; p < n; p++) {
+			int i = order[p];
+			float hi = boxes[i].max.x;
+			for (int q = p + 1; q < n && lo[q] <= hi; q++) {
+				int k = order[q];
+				if (bodies[i] is null && bodies[k] is null) continue;
+				pairs.Add((i, k));
+				pairs.Add((k, i));
+			}
+		}
+		pairs.Sort();
+		return pairs;
 	}
 
 	// a solid pair moved out of each other along the shallowest face of their turned boxes, the push split by mass
