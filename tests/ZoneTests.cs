@@ -151,12 +151,13 @@ public class ZoneTests : IClassFixture<HostedGame>
 		wall.transform.localScale = new Vector3(10, 10, 1);
 		wall.AddComponent<BoxCollider>();
 		wall.AddComponent<Wall>();
+		MasterGame.PathScan();
 		World.Run(0.1f);
 		mover.MoveTo(new Vector3(0, 10, -250));
 		Assert.Equal(2, mover.traveling);   // a wall in the way: the route comes from the Seeker
 		Assert.Equal(new Vector3(0, 10, -250), mover.movePath.vectorPath.Last());
-		World.Run(1.5f);
-		Assert.True(npc.GetPosition().z > -288f, "the mover did not drive its unit along the path");
+		World.Run(15f);
+		Assert.True((npc.GetPosition() - new Vector3(0, 10, -250)).magnitude < 4f, "the unit did not get round the wall: " + npc.GetPosition());
 		Object.Destroy(wall);
 		MasterUnits.ClearUnits();
 		MasterUtils.ClearUtils();

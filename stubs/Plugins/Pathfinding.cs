@@ -1,6 +1,7 @@
-// Stand-in for the A* Pathfinding Project (namespace Pathfinding): nothing is known of the map, so a path runs
-// straight from start to end and is ready at once. Pathfinding.Ionic.Zip is only named in a using line.
-// AstarPath keeps no graph, so its Scan has nothing to rebuild.
+// Stand-in for the A* Pathfinding Project (namespace Pathfinding): AstarPath.Scan takes in the colliders on the "wall"
+// layer as boxes; Seeker.StartPath searches a grid of 2-unit cells on the plane of the start (A*, at most 20000 cells
+// taken), a cell blocked where a wall's box grown by a unit's half width covers it, and the path is ready at once.
+// Pathfinding.Ionic.Zip is only named in a using line.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -19,11 +20,50 @@ namespace Pathfinding
 
 	public class Seeker : MonoBehaviour
 	{
+		const float cell = 2f;
+		const int nodeLimit = 20000;
+
+		// the route from start to end through open cells: the start, the cells where it turns, the end; error where
+		// none is found within the limit. Boxes holding the start or the end (a unit's own wall) don't block.
 		public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback = null)
 		{
 			Path p = new Path();
-			p.vectorPath.Add(start);
-			p.vectorPath.Add(end);
+			var walls = AstarPath.Walls().FindAll(w => !w.Covers(start) && !w.Covers(end));
+			(int, int) goal = (Mathf.RoundToInt((end.x - start.x) / cell), Mathf.RoundToInt((end.z - start.z) / cell));
+			Vector3 Point((int x, int z) c) => new Vector3(start.x + c.x * cell, start.y, start.z + c.z * cell);
+			var blocked = new Dictionary<(int, int), bool>();
+			bool Blocked((int, int) c) => c != (0, 0) && c != goal && (blocked.TryGetValue(c, out bool b) ? b : blocked[c] = walls.Exists(w => w.Covers(Point(c))));
+			float H((int x, int z) c) { int dx = System.Math.Abs(goal.Item1 - c.x), dz = System.Math.Abs(goal.Item2 - c.z); return System.Math.Max(dx, dz) + 0.414f * System.Math.Min(dx, dz); }
+
+			var open = new PriorityQueue<(int, int), float>();
+			var cost = new Dictionary<(int, int), float> { [(0, 0)] = 0f };
+			var from = new Dictionary<(int, int), (int, int)>();
+			var closed = new HashSet<(int, int)>();
+			open.Enqueue((0, 0), H((0, 0)));
+			while (open.TryDequeue(out var c, out _) && closed.Count < nodeLimit) {
+				if (c == goal) break;
+				if (!closed.Add(c)) continue;
+				for (int dx = -1; dx <= 1; dx++)
+					for (int dz = -1; dz <= 1; dz++) {
+						var n = (c.Item1 + dx, c.Item2 + dz);
+						// no corner cut between two cells of which one is blocked
+						if (n == c || Blocked(n) || (dx != 0 && dz != 0 && (Blocked((c.Item1 + dx, c.Item2)) || Blocked((c.Item1, c.Item2 + dz))))) continue;
+						float g = cost[c] + (dx != 0 && dz != 0 ? 1.414f : 1f);
+						if (cost.TryGetValue(n, out float was) && was <= g) continue;
+						cost[n] = g;
+						from[n] = c;
+						open.Enqueue(n, g + H(n));
+					}
+			}
+			if (from.ContainsKey(goal) || goal == (0, 0)) {
+				var cells = new List<(int x, int z)> { goal };
+				while (cells[0] != (0, 0)) cells.Insert(0, from[cells[0]]);
+				p.vectorPath.Add(start);
+				for (int i = 1; i < cells.Count - 1; i++)
+					if (cells[i].x - cells[i - 1].x != cells[i + 1].x - cells[i].x || cells[i].z - cells[i - 1].z != cells[i + 1].z - cells[i].z) p.vectorPath.Add(Point(cells[i]));
+				p.vectorPath.Add(end);
+			}
+			else p.error = true;
 			p.done = true;
 			if (callback != null) callback(p);
 			return p;
@@ -34,8 +74,40 @@ namespace Pathfinding
 public class AstarPath : MonoBehaviour
 {
 	public static AstarPath active;
+	static List<WallBox> walls;
 	void Awake() { active = this; }
-	public void Scan() { }
+
+	public void Scan() { walls = null; Walls(); }
+
+	// the wall colliders as turned boxes (a box collider's own, else its world bounds), as the last scan found them
+	internal static List<WallBox> Walls()
+	{
+		if (walls != null) return walls;
+		walls = new List<WallBox>();
+		foreach (Collider c in Physics.OverlapSphere(Vector3.zero, Mathf.Infinity, 1 << LayerMask.NameToLayer("wall"))) {
+			Transform t = c.transform;
+			if (c is BoxCollider b) {
+				Vector3 s = t.lossyScale;
+				walls.Add(new WallBox { center = t.TransformPoint(b.center), axes = new[] { t.rotation * Vector3.right, t.rotation * Vector3.up, t.rotation * Vector3.forward },
+					extents = Vector3.Scale(b.size * 0.5f, new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z))) });
+			}
+			else walls.Add(new WallBox { center = c.bounds.center, axes = new[] { Vector3.right, Vector3.up, Vector3.forward }, extents = c.bounds.extents });
+		}
+		return walls;
+	}
+
+	internal class WallBox
+	{
+		const float grow = 1f;	// about a unit's half width
+		public Vector3 center, extents;
+		public Vector3[] axes;
+
+		public bool Covers(Vector3 p)
+		{
+			Vector3 d = p - center;
+			return Mathf.Abs(Vector3.Dot(d, axes[0])) <= extents.x + grow && Mathf.Abs(Vector3.Dot(d, axes[1])) <= extents.y + grow && Mathf.Abs(Vector3.Dot(d, axes[2])) <= extents.z + grow;
+		}
+	}
 }
 
 namespace Pathfinding.Ionic.Zip
