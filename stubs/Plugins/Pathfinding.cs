@@ -1,6 +1,7 @@
 // Stand-in for the A* Pathfinding Project (namespace Pathfinding): AstarPath.Scan takes in the colliders on the "wall"
 // layer as boxes; Seeker.StartPath searches a grid of 2-unit cells on the plane of the start (A*, at most 20000 cells
-// taken), a cell blocked where a wall's box grown by a unit's half width covers it, and the path is ready at once.
+// taken), a cell blocked where a wall's box grown by a unit's half width covers it (an end inside a wall is taken to
+// the nearest open cell), and the path is ready at once.
 // Pathfinding.Ionic.Zip is only named in a using line.
 using System.Collections.Generic;
 using UnityEngine;
@@ -20,19 +21,34 @@ namespace Pathfinding
 
 	public class Seeker : MonoBehaviour
 	{
-		const float cell = 2f;
+		const float cell = 2f, grow = 1f;	// grow: about a unit's half width
 		const int nodeLimit = 20000;
 
 		// the route from start to end through open cells: the start, the cells where it turns, the end; error where
-		// none is found within the limit. Boxes holding the start or the end (a unit's own wall) don't block.
+		// none is found within the limit. Boxes holding the start (a unit's own wall) don't block; an end inside a wall
+		// is taken to the open cell nearest to it, ring by ring round its cell, as a grid has no node there.
 		public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback = null)
 		{
 			Path p = new Path();
-			var walls = AstarPath.Walls().FindAll(w => !w.Covers(start) && !w.Covers(end));
+			var walls = AstarPath.Walls().FindAll(w => !w.Covers(start, 0f));
 			(int, int) goal = (Mathf.RoundToInt((end.x - start.x) / cell), Mathf.RoundToInt((end.z - start.z) / cell));
 			Vector3 Point((int x, int z) c) => new Vector3(start.x + c.x * cell, start.y, start.z + c.z * cell);
 			var blocked = new Dictionary<(int, int), bool>();
-			bool Blocked((int, int) c) => c != (0, 0) && c != goal && (blocked.TryGetValue(c, out bool b) ? b : blocked[c] = walls.Exists(w => w.Covers(Point(c))));
+			bool Blocked((int, int) c) => c != (0, 0) && (blocked.TryGetValue(c, out bool b) ? b : blocked[c] = walls.Exists(w => w.Covers(Point(c), grow)));
+			Vector3 last = end;
+			if (Blocked(goal)) {
+				var near = goal;
+				float best = float.MaxValue;
+				for (int r = 1; r <= 50 && best == float.MaxValue; r++)
+					for (int dx = -r; dx <= r; dx++)
+						for (int dz = -r; dz <= r; dz += System.Math.Abs(dx) == r ? 1 : 2 * r) {
+							var c = (goal.Item1 + dx, goal.Item2 + dz);
+							Vector3 d = Point(c) - end;
+							if (d.x * d.x + d.z * d.z < best && !Blocked(c)) { best = d.x * d.x + d.z * d.z; near = c; }
+						}
+				goal = near;
+				last = Point(near);
+			}
 			float H((int x, int z) c) { int dx = System.Math.Abs(goal.Item1 - c.x), dz = System.Math.Abs(goal.Item2 - c.z); return System.Math.Max(dx, dz) + 0.414f * System.Math.Min(dx, dz); }
 
 			var open = new PriorityQueue<(int, int), float>();
@@ -40,7 +56,7 @@ namespace Pathfinding
 			var from = new Dictionary<(int, int), (int, int)>();
 			var closed = new HashSet<(int, int)>();
 			open.Enqueue((0, 0), H((0, 0)));
-			while (open.TryDequeue(out var c, out _) && closed.Count < nodeLimit) {
+			while (!Blocked(goal) && open.TryDequeue(out var c, out _) && closed.Count < nodeLimit) {
 				if (c == goal) break;
 				if (!closed.Add(c)) continue;
 				for (int dx = -1; dx <= 1; dx++)
@@ -61,7 +77,7 @@ namespace Pathfinding
 				p.vectorPath.Add(start);
 				for (int i = 1; i < cells.Count - 1; i++)
 					if (cells[i].x - cells[i - 1].x != cells[i + 1].x - cells[i].x || cells[i].z - cells[i - 1].z != cells[i + 1].z - cells[i].z) p.vectorPath.Add(Point(cells[i]));
-				p.vectorPath.Add(end);
+				p.vectorPath.Add(last);
 			}
 			else p.error = true;
 			p.done = true;
@@ -98,11 +114,10 @@ public class AstarPath : MonoBehaviour
 
 	internal class WallBox
 	{
-		const float grow = 1f;	// about a unit's half width
 		public Vector3 center, extents;
 		public Vector3[] axes;
 
-		public bool Covers(Vector3 p)
+		public bool Covers(Vector3 p, float grow)
 		{
 			Vector3 d = p - center;
 			return Mathf.Abs(Vector3.Dot(d, axes[0])) <= extents.x + grow && Mathf.Abs(Vector3.Dot(d, axes[1])) <= extents.y + grow && Mathf.Abs(Vector3.Dot(d, axes[2])) <= extents.z + grow;
