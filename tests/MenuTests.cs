@@ -53,13 +53,13 @@ public class MenuTests
 		World.Run(0.3f);
 		Assert.Equal("I", cInput.GetText("Forward", 1));
 		Assert.DoesNotContain("PRESS KEY", World.Screen());
-		World.Run(0.2f);
+		System.Threading.Thread.Sleep(200);   // the menu takes a click 0.15 s of real time after the last
 		World.Click("I");
 		TextScreen.KeyHold("Escape", 0.05f);
 		World.Run(0.3f);
 		Assert.Contains("I", World.Screen());
 		Assert.DoesNotContain("PRESS KEY", World.Screen());
-		World.Run(0.2f);
+		System.Threading.Thread.Sleep(200);
 		World.Click("I");
 		TextScreen.KeyHold("W", 0.05f);
 		World.Run(0.3f);
