@@ -1,5 +1,5 @@
 // Stand-in for the A* Pathfinding Project (namespace Pathfinding): AstarPath.Scan takes in the colliders on the "wall"
-// layer as boxes; Seeker.StartPath searches a grid of 2-unit cells on the plane of the start (A*, at most 20000 cells
+// layer as the physics' boxes; Seeker.StartPath searches a grid of 2-unit cells on the plane of the start (A*, at most 20000 cells
 // taken), a cell blocked where a wall's box grown by a unit's half width covers it (an end inside a wall is taken to
 // the nearest open cell), and the path is ready at once.
 // Pathfinding.Ionic.Zip is only named in a using line.
@@ -95,19 +95,14 @@ public class AstarPath : MonoBehaviour
 
 	public void Scan() { walls = null; Walls(); }
 
-	// the wall colliders as turned boxes (a box collider's own, else its world bounds), as the last scan found them
+	// the wall colliders as the physics pushes them (turned boxes, a sphere as its world box), as the last scan found them
 	internal static List<WallBox> Walls()
 	{
 		if (walls != null) return walls;
 		walls = new List<WallBox>();
 		foreach (Collider c in Physics.OverlapSphere(Vector3.zero, Mathf.Infinity, 1 << LayerMask.NameToLayer("wall"))) {
-			Transform t = c.transform;
-			if (c is BoxCollider b) {
-				Vector3 s = t.lossyScale;
-				walls.Add(new WallBox { center = t.TransformPoint(b.center), axes = new[] { t.rotation * Vector3.right, t.rotation * Vector3.up, t.rotation * Vector3.forward },
-					extents = Vector3.Scale(b.size * 0.5f, new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z))) });
-			}
-			else walls.Add(new WallBox { center = c.bounds.center, axes = new[] { Vector3.right, Vector3.up, Vector3.forward }, extents = c.bounds.extents });
+			var (center, axes, extents) = Physics.Box(c);
+			walls.Add(new WallBox { center = center, axes = axes, extents = extents });
 		}
 		return walls;
 	}

@@ -173,7 +173,7 @@ public static class Physics
 	}
 
 	// the collider as a box turned with its object: centre, axes, half sizes (a sphere as its world box)
-	static (Vector3, Vector3[], Vector3) Box(Collider c)
+	internal static (Vector3, Vector3[], Vector3) Box(Collider c)
 	{
 		var t = c.transform;
 		if (c is SphereCollider) return (c.bounds.center, new[] { Vector3.right, Vector3.up, Vector3.forward }, c.bounds.extents);
