@@ -37,6 +37,25 @@ public class ZoneTestsB : IClassFixture<HostedGame>
 	}
 
 	[Fact]
+	public void ASerpentDrivesPastTheEmptyCornerOfARoundPillarsBox()
+	{
+		World.Load<SubZone>("dueling_ring");
+		GameObject pillar = new GameObject("test pillar");
+		pillar.layer = MasterGame.GetLayer("wall");
+		pillar.transform.position = new Vector3(191f, 10f, -42.5f);
+		pillar.AddComponent<SphereCollider>().radius = 16f;
+		pillar.AddComponent<Wall>();
+		Unit serp = MasterUnits.CreateUnit(1, -1, "dem_serp", new Vector3(208f, 10f, -15f), 180f).GetComponent<Unit>();
+		World.Run(0.1f);
+		serp.GetUtil("ai_2").GetComponent<UtilUnitMover>().MoveTo(new Vector3(208f, 10f, -80f));
+		World.Run(10f);
+		Assert.True((serp.GetPosition() - new Vector3(208f, 10f, -80f)).magnitude < 4f, "held beside the pillar: " + serp.GetPosition());
+		Object.Destroy(pillar);
+		MasterUnits.ClearUnits();
+		World.Run(0.1f);
+	}
+
+	[Fact]
 	public void GnatSpawnsAtItsStartPlacerAndItsVendorTradesTwoScrapForAPatchCube()
 	{
 		World.Load<zone_gnat>("gnat");

@@ -1,6 +1,6 @@
 // Stand-in for the A* Pathfinding Project (namespace Pathfinding): AstarPath.Scan takes in the colliders on the "wall"
-// layer as the physics' boxes; Seeker.StartPath searches a grid of 2-unit cells on the plane of the start (A*, at most 20000 cells
-// taken), a cell blocked where a wall's box grown by a unit's half width covers it (an end inside a wall is taken to
+// layer as the physics pushes them (turned boxes, a sphere round); Seeker.StartPath searches a grid of 2-unit cells on the plane of the start (A*, at most 20000 cells
+// taken), a cell blocked where a wall's shape grown by a unit's half width covers it (an end inside a wall is taken to
 // the nearest open cell), and the path is ready at once.
 // Pathfinding.Ionic.Zip is only named in a using line.
 using System.Collections.Generic;
@@ -95,14 +95,14 @@ public class AstarPath : MonoBehaviour
 
 	public void Scan() { walls = null; Walls(); }
 
-	// the wall colliders as the physics pushes them (turned boxes, a sphere as its world box), as the last scan found them
+	// the wall colliders as the physics pushes them (turned boxes, a sphere round), as the last scan found them
 	internal static List<WallBox> Walls()
 	{
 		if (walls != null) return walls;
 		walls = new List<WallBox>();
 		foreach (Collider c in Physics.OverlapSphere(Vector3.zero, Mathf.Infinity, 1 << LayerMask.NameToLayer("wall"))) {
 			var (center, axes, extents) = Physics.Box(c);
-			walls.Add(new WallBox { center = center, axes = axes, extents = extents });
+			walls.Add(new WallBox { center = center, axes = axes, extents = extents, round = c is SphereCollider });
 		}
 		return walls;
 	}
@@ -111,10 +111,12 @@ public class AstarPath : MonoBehaviour
 	{
 		public Vector3 center, extents;
 		public Vector3[] axes;
+		public bool round;	// a sphere: extents are its radius
 
 		public bool Covers(Vector3 p, float grow)
 		{
 			Vector3 d = p - center;
+			if (round) return d.magnitude <= extents.x + grow;
 			return Mathf.Abs(Vector3.Dot(d, axes[0])) <= extents.x + grow && Mathf.Abs(Vector3.Dot(d, axes[1])) <= extents.y + grow && Mathf.Abs(Vector3.Dot(d, axes[2])) <= extents.z + grow;
 		}
 	}

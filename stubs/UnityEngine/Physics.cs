@@ -1,4 +1,4 @@
-// Stand-in for the engine's Physics (UnityEngine): the fixed physics step (bodies, joints, trigger and collision messages, touching solid pairs pushed apart; pairs found by sweep and prune along x), ray and sphere queries on collider bounds, RaycastHit, Collision, ContactPoint.
+// Stand-in for the engine's Physics (UnityEngine): the fixed physics step (bodies, joints, trigger and collision messages, touching solid pairs pushed apart, a sphere as round; pairs found by sweep and prune along x), ray and sphere queries on collider bounds, RaycastHit, Collision, ContactPoint.
 using System.Collections.Generic;
 
 namespace UnityEngine;
@@ -148,7 +148,8 @@ public static class Physics
 		return pairs;
 	}
 
-	// a solid pair moved out of each other along the shallowest face of their turned boxes, the push split by mass
+	// a solid pair moved out of each other along the shallowest face of their turned boxes (a sphere round, where its
+	// centre is outside the other), the push split by mass
 	// (kinematic bodies and static colliders don't move), and the velocity into each other taken away, reflected by
 	// the average bounciness
 	static void Separate(Collider a, Collider b)
@@ -165,6 +166,12 @@ public static class Physics
 			float o = Reach(xa, ea, u) + Reach(xb, eb, u) - Mathf.Abs(Vector3.Dot(d, u));
 			if (o < depth) { depth = o; n = Vector3.Dot(d, u) >= 0f ? u : -u; }
 		}
+		// a sphere meets the other shape where its round surface does: along the line from the other's nearest point
+		// (a box's, or a sphere's centre) to its centre, by the radii less that distance
+		float sa = a is SphereCollider ? ea.x : 0f, sb = b is SphereCollider ? eb.x : 0f;
+		Vector3 pa = sa > 0f || sb == 0f ? ca : Nearest(cb, ca, xa, ea), pb = sb > 0f ? cb : Nearest(pa, cb, xb, eb);
+		float dist = (pa - pb).magnitude;
+		if (sa + sb > 0f && dist > 0f) { n = (pa - pb) / dist; depth = sa + sb - dist; }
 		if (depth <= 0f) return;
 		float vn = Vector3.Dot((ra is null ? Vector3.zero : ra.velocity) - (rb is null ? Vector3.zero : rb.velocity), n);
 		float j = vn < 0f ? -(1f + (a.material.bounciness + b.material.bounciness) * 0.5f) * vn / (ia + ib) : 0f;
@@ -172,7 +179,7 @@ public static class Physics
 		if (!(rb is null)) { rb.position -= rb.Free(n * (depth * ib / (ia + ib))); rb.velocity -= rb.Free(n * (j * ib)); }
 	}
 
-	// the collider as a box turned with its object: centre, axes, half sizes (a sphere as its world box)
+	// the collider as a box turned with its object: centre, axes, half sizes (a sphere as its world box, half sizes its radius)
 	internal static (Vector3, Vector3[], Vector3) Box(Collider c)
 	{
 		var t = c.transform;
@@ -181,6 +188,13 @@ public static class Physics
 		Vector3 s = t.lossyScale;
 		return (t.TransformPoint(l.center), new[] { t.rotation * Vector3.right, t.rotation * Vector3.up, t.rotation * Vector3.forward },
 			Vector3.Scale(l.extents, new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z))));
+	}
+
+	// the point of the box (centre c, axes x, half sizes e) nearest to p
+	static Vector3 Nearest(Vector3 p, Vector3 c, Vector3[] x, Vector3 e)
+	{
+		Vector3 d = p - c;
+		return c + x[0] * Mathf.Clamp(Vector3.Dot(d, x[0]), -e.x, e.x) + x[1] * Mathf.Clamp(Vector3.Dot(d, x[1]), -e.y, e.y) + x[2] * Mathf.Clamp(Vector3.Dot(d, x[2]), -e.z, e.z);
 	}
 
 	// half the box's length along the axis u
