@@ -169,9 +169,11 @@ public static class Physics
 		// a sphere meets the other shape where its round surface does: along the line from the other's nearest point
 		// (a box's, or a sphere's centre) to its centre, by the radii less that distance
 		float sa = a is SphereCollider ? ea.x : 0f, sb = b is SphereCollider ? eb.x : 0f;
-		Vector3 pa = sa > 0f || sb == 0f ? ca : Nearest(cb, ca, xa, ea), pb = sb > 0f ? cb : Nearest(pa, cb, xb, eb);
-		float dist = (pa - pb).magnitude;
-		if (sa + sb > 0f && dist > 0f) { n = (pa - pb) / dist; depth = sa + sb - dist; }
+		if (sa + sb > 0f) {
+			Vector3 pa = sa > 0f ? ca : Nearest(cb, ca, xa, ea), pb = sb > 0f ? cb : Nearest(pa, cb, xb, eb);
+			float dist = (pa - pb).magnitude;
+			if (dist > 0f) { n = (pa - pb) / dist; depth = sa + sb - dist; }
+		}
 		if (depth <= 0f) return;
 		float vn = Vector3.Dot((ra is null ? Vector3.zero : ra.velocity) - (rb is null ? Vector3.zero : rb.velocity), n);
 		float j = vn < 0f ? -(1f + (a.material.bounciness + b.material.bounciness) * 0.5f) * vn / (ia + ib) : 0f;
