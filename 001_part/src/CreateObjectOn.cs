@@ -45,10 +45,11 @@ public class CreateObjectOn : MonoBehaviour
 		{
 			// Expects a Unit two levels up the hierarchy and an ExplosionManager on the spawned
 			// object.
-			Unit unitScript = transform.parent.parent.GetComponent (typeof(Unit)) as Unit;
+			Unit unitScript = (transform.parent != null && transform.parent.parent != null) ? transform.parent.parent.GetComponent (typeof(Unit)) as Unit : null;
 			//gets called on OnDestroy, sometimes after the parents are already gone....
 			
-			(newob.transform.GetComponent(typeof(ExplosionManager)) as ExplosionManager).SetAnimColor(unitScript.unitColor);
+			if (unitScript != null)
+				(newob.transform.GetComponent(typeof(ExplosionManager)) as ExplosionManager).SetAnimColor(unitScript.unitColor);
 		}
 	}
 
