@@ -26,8 +26,8 @@ public class TurtleManager : MonoBehaviour
         transform.forward = _dir;
         // A random roll followed by a random tilt of up to _dirRnd degrees scatters the launch
         // direction around _dir.
-        transform.Rotate(0, 0, Random.value * 360, Space.World);
-        transform.Rotate(Random.value * _dirRnd, 0, 0, Space.World);
+        transform.Rotate(0, 0, Random.value * 360, Space.Self);
+        transform.Rotate(Random.value * _dirRnd, 0, 0, Space.Self);
 
         GetComponent<Rigidbody>().AddRelativeForce(0, 0, _force, ForceMode.Impulse);
 
