@@ -111,7 +111,7 @@ public class UtilAE : MonoBehaviour {
 				if((Wall)tRaycastHit.collider.transform.GetComponent(typeof(Wall))) 
 			{
 				distModifier=affectThroughWall;
-				return;
+				if(distModifier==0) return;
 			}
 		}
 		
@@ -122,7 +122,7 @@ public class UtilAE : MonoBehaviour {
 		
 		// affectForward 1 pushes along the facing direction instead, and -1 flips the direction so
 		// targets are pulled inward.
-		if(affectForward==1) var_dirVec=transform.forward.normalized;
+		if(affectForward==1) var_dirVec=-transform.forward.normalized;
 		if(affectForward==-1) var_dirVec=(-1)*var_dirVec;
 		
 		Ray ray=new Ray(loca,col.transform.position-loca);
@@ -211,8 +211,8 @@ public class UtilAE : MonoBehaviour {
 			if(useProxDamage!=0) dmgg*=proxMod;
 			dmgg*=distModifier;
 			
-			if(affectTeam==0 && un.GetTeamID()==utilScript.teamID) dmgg=0;
-			if(affectEnemy==0 && un.GetTeamID()!=utilScript.teamID) dmgg=0;
+			if(affectTeam==0 && un!=null && un.GetTeamID()==utilScript.teamID) dmgg=0;
+			if(affectEnemy==0 && un!=null && un.GetTeamID()!=utilScript.teamID) dmgg=0;
 			unithull.ApplyDamage(dmgg,this.utilScript);
 		}
 		
