@@ -61,7 +61,7 @@ public class UtilUnitMover : MonoBehaviour {
 		{
 			// The path is requested lazily when travel starts without one.
 			if(movePath==null) this.MoveTo(moveTo);
-			if(movePath.vectorPath.Count>0 && movePathWaypoint<movePath.vectorPath.Count)
+			if(movePath.vectorPath!=null && movePath.vectorPath.Count>0 && movePathWaypoint<movePath.vectorPath.Count)
 			{
 				Vector3 point=(movePath.vectorPath[movePathWaypoint]-transform.position).normalized;
 				Quaternion angle=Quaternion.LookRotation(point);
