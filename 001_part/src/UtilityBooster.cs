@@ -53,7 +53,7 @@ public class UtilityBooster : MonoBehaviour
 		if( unitMovement == null && utilObScript.ownerOb != null ){
 			unitMovement = (UnitMovement)utilObScript.ownerOb.GetComponent( typeof( UnitMovement ));
 		}
-		if( unitEn == null ){
+		if( unitEn == null && utilObScript.ownerOb != null ){
 			unitEn = (UnitEnergy)utilObScript.ownerOb.GetComponent( typeof( UnitEnergy ));
 		}
 	}
