@@ -50,9 +50,11 @@ public class UtilityThruster : MonoBehaviour
 			unitMovement = (UnitMovement)utilObScript.ownerOb.GetComponent( typeof( UnitMovement ));
 		}
 			
-		unitMovement.ApplyThrustModifier( thrustMult );			
-		unitMovement.ApplyThrustBonus( thrustBonus );
-		unitMovement.ApplyFrictionModifier( frictionMult );
+		if( unitMovement ){
+			unitMovement.ApplyThrustModifier( thrustMult );			
+			unitMovement.ApplyThrustBonus( thrustBonus );
+			unitMovement.ApplyFrictionModifier( frictionMult );
+		}
 		
 		if( (UnitEnergy)utilObScript.ownerOb.GetComponent( typeof( UnitEnergy ))){
 			unitEn = (UnitEnergy)utilObScript.ownerOb.GetComponent( typeof( UnitEnergy ));
@@ -68,7 +70,7 @@ public class UtilityThruster : MonoBehaviour
 			// below energyRequired.
 			if( utilUtilSlot == null
 				||	utilUtilSlot.activated == 0 
-				||	utilObScript.energyRequired > unitEn.energy ){
+				||	( unitEn && utilObScript.energyRequired > unitEn.energy ) ){
 				
 				utilObScript.DestroyMe( "fiz" );
 
@@ -77,7 +79,7 @@ public class UtilityThruster : MonoBehaviour
 			if( utilObScript.GetOwnerID() == MasterUnits.GetMyUnitID()) {
 				
 				//deactive for my components, net response for others
-				if( utilObScript.energyRequired > unitEn.energy ){
+				if( unitEn && utilObScript.energyRequired > unitEn.energy ){
 					utilUtilSlot.Deactivate();
 					utilObScript.DestroyMe( "fiz" );
 				}
@@ -95,7 +97,7 @@ public class UtilityThruster : MonoBehaviour
 			// The controlling client also ends the thrust on release, so it does not wait for the
 			// server.
 			if( unit.IsControlledByMe() == 1 ){
-				if( utilObScript.energyRequired > unitEn.energy ||
+				if( ( unitEn && utilObScript.energyRequired > unitEn.energy ) ||
 					utilUtilSlot.activated == 0 ){
 					
 					utilUtilSlot.Deactivate();
@@ -112,7 +114,9 @@ public class UtilityThruster : MonoBehaviour
 			GetComponent<AudioSource>().mute = false;
 			
 			//Remove health from firing unit
-			unitEn.ApplyCharge( -thrustEnergyDrain * Time.deltaTime );			
+			if( unitEn ){
+				unitEn.ApplyCharge( -thrustEnergyDrain * Time.deltaTime );
+			}
 		}else{
 			GetComponent<AudioSource>().mute = true;
 		}
