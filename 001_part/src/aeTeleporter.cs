@@ -67,7 +67,7 @@ public class aeTeleporter : MonoBehaviour {
 	public void OnTriggerEnter( Collider col ){
 		
 		Rigidbody colRigid = col.transform.GetComponent<Rigidbody>();
-		Vector3 showVector = transform.position - colRigid.position;
+		Vector3 showVector = transform.position - ( colRigid != null ? colRigid.position : col.transform.position );
 		Vector3 showVector3 = showVector.normalized;
 		
 		Unit colUnit = (Unit)(col.transform.GetComponent( typeof( Unit )));
@@ -110,7 +110,7 @@ public class aeTeleporter : MonoBehaviour {
 			
 					
 		//debris -- teleport to object relative location
-		if( teleDebris == 1 &&
+		if( teleDebris == 1 && colRigid != null &&
 			col.transform.GetComponent<Debris>() != null ){
 			
 			Vector3 destVec = GetDestinationVec();
