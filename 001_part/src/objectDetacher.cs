@@ -44,9 +44,9 @@ public class ObjectDetacher : MonoBehaviour
 			objectToDetach = gameObject ;
 		detachedOb = (GameObject)Instantiate (objectToDetach, objectToDetach.transform.position, objectToDetach.transform.rotation) ;
 
-		// Turns off the copy's detacher so it doesn't clone itself again. This needs the copy to
-		// carry an ObjectDetacher.
-		if (disableNewDetacher != 0)
+		// Turns off the copy's detacher so it doesn't clone itself again. A copy that doesn't
+		// carry an ObjectDetacher is left as it is.
+		if (disableNewDetacher != 0 && detachedOb.GetComponent (typeof(ObjectDetacher)))
 			((ObjectDetacher)detachedOb.GetComponent (typeof(ObjectDetacher))).enabled = false ;
 			
 		if (followParent != 0)
