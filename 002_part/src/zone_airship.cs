@@ -33,6 +33,7 @@ public class zone_airship : MonoBehaviour {
 	public static UIMenuFrame menuFrame;
 	public static SubZone subZone;
 	public static zone_airship thisScript;
+	private static System.Random delayRandom = new System.Random();
   private void Awake() {
 		thisScript = this;
 		subZone = gameObject.GetComponent<SubZone>();
@@ -202,6 +203,7 @@ public class zone_airship : MonoBehaviour {
 	}
 	public void ServerCreateObstacles(int inc_seed=-1) {
 		if (inc_seed == -1) { inc_seed = Random.Range(0,9999); }
+		seedOrig = inc_seed;
 		// Team IDs below 2 cannot win in Update, so the airship owner is forced to at least 2.
 		if (roundTeamID < 2) { roundTeamID = 2; }
 		CreateObstacles(inc_seed, (float)roundStartTime, roundTeamID, "0");
@@ -286,8 +288,9 @@ public class zone_airship : MonoBehaviour {
 					MapUtilSpawner powerupScript = powerupOb.AddComponent<MapUtilSpawner>();
 					powerupScript.spawnFrequency = 64;
 					// The first spawn is delayed by one of 8, 16, 24, 32, 40 or 48 seconds;
-					// Random.Range with ints excludes the upper bound 7.
-					powerupScript.delayFirstSpawn = 8 * Random.Range(1, 7);
+					// Next excludes the upper bound 7, and a separate generator keeps Unity's
+					// seeded sequence the same as on clients.
+					powerupScript.delayFirstSpawn = 8 * delayRandom.Next(1, 7);
 					// Listing an entry twice, as with patch_cube and mine, presumably makes it
 					// come up more often.
 					powerupScript.utilParams.Add("fission_charger");		powerupScript.utilLabels.Add("util_pickup");
