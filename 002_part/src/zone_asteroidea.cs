@@ -293,7 +293,7 @@ public class zone_asteroidea : MonoBehaviour
 		}
 		// This runs on every machine and recolours the fog particles when the big star dies.
 		// Clients that skip scenery have no fog object.
-		if(incUnit.GetClassID() == "star_penta") {
+		if(incUnit.GetClassID() == "star_penta" && fogob != null) {
 			// this should change fog color slightly
 			foreach(ParticleSystem newOb in fogob.GetComponentsInChildren<ParticleSystem>()) {
 				// The buffer has one extra slot. GetParticles returns the real count, and only
