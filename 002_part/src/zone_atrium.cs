@@ -284,6 +284,7 @@ public class zone_atrium : MonoBehaviour
 		// -1 means "pick a fresh seed". The integer Random.Range excludes its upper bound, so
 		// seeds run 0 to 9998.
 		if ( inc_seed == -1 ) { inc_seed = Random.Range (0,9999); }
+		seedOrig = inc_seed;
 		// Team ids below 2 are raised to 2 before they are used or sent.
 		if ( roundTeamID < 2 ) { roundTeamID = 2; }
 		
