@@ -648,6 +648,7 @@ ObjectDelegator.DelegateDelay(delCleanup, roundPrepDuration / 2f);
 
 //actually spawn units
 DelegateGameObject delCreate = delegate (GameObject inc_ob) {
+roundPreparing = 0;
 
 //zone neccessary, create units
 if (!teamQueue.ContainsKey(0)) { return; }
@@ -694,7 +695,7 @@ UnitEnergy tempEnergy = tempOb.GetComponent<UnitEnergy>(); if (tempEnergy != nul
 
 }
 
-// The flag is cleared only here. An early return above leaves roundPreparing at 1, which keeps new
+// The flag is also cleared at the start of this step, so an early return above does not keep new
 // rounds from being prepared.
 roundPreparing = 0;
 };
