@@ -236,9 +236,9 @@ public class zone_eden : MonoBehaviour {
 								if (pickedFlesh[nu_id][newUtil.GetUnitID()]>9){
 									GameObject dragger = MasterUnits.CreateUnit(gotUnit.GetTeamID(),gotUnit.GetControllerPlayerID(),"crymzyn_npc",gotUnit.GetPosition(),gotUnit.GetYRot());
 									Unit draggerPicker = dragger.GetComponent<Unit>();
-									// The heap's "ai_2" mover, if present, is set to defend the
+									// The crymzyn's "ai_2" mover, if present, is set to defend the
 									// heap.
-									GameObject defenseAi = gotUnit.GetUtil("ai_2");
+									GameObject defenseAi = draggerPicker.GetUtil("ai_2");
 									if (defenseAi!=null){
 										UtilUnitMover defAiScript = defenseAi.GetComponent<UtilUnitMover>();
 										defAiScript.SetDefendee(gotUnit.gameObject);
@@ -276,7 +276,7 @@ public class zone_eden : MonoBehaviour {
 									GameObject morph = MasterUnits.CreateUnit(gotUnit.GetTeamID(),newUtil.GetPlayerID(),"fleming_npc",gotUnit.GetPosition(),gotUnit.GetYRot());
 									Unit gotPicker = morph.GetComponent<Unit>();
 
-									GameObject defenseAi = gotUnit.GetUtil("ai_2");
+									GameObject defenseAi = gotPicker.GetUtil("ai_2");
 									if (defenseAi!=null){
 										UtilUnitMover defAiScript = defenseAi.GetComponent<UtilUnitMover>();
 										defAiScript.SetDefendee(gotUnit.gameObject);
@@ -294,7 +294,7 @@ public class zone_eden : MonoBehaviour {
 									GameObject dragger = MasterUnits.CreateUnit(gotUnit.GetTeamID(),newUtil.GetPlayerID(),"vagyr_npc",gotUnit.GetPosition(),gotUnit.GetYRot());
 									Unit draggerPicker = dragger.GetComponent<Unit>();
 
-									GameObject defenseAi = gotUnit.GetUtil("ai_2");
+									GameObject defenseAi = draggerPicker.GetUtil("ai_2");
 									if (defenseAi!=null){
 										UtilUnitMover defAiScript = defenseAi.GetComponent<UtilUnitMover>();
 										defAiScript.SetDefendee(gotUnit.gameObject);
