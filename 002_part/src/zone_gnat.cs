@@ -697,7 +697,7 @@ public class zone_gnat : MonoBehaviour
 			tWallCont.transform.parent = transform;
 			tWallCont.transform.localRotation = Trans.QuatY(pIt*90);
 			//wall type
-			int wallInd = Random.Range(0, wallObjects.Length);
+			int wallInd = pIt % wallObjects.Length;
 			for (int x = -height; x < height+1; x ++ )
 			{
 				GameObject wallPart = (GameObject)Instantiate(wallObjects[wallInd]).gameObject;
