@@ -928,7 +928,7 @@ public class MasterLogin : MonoBehaviour
 		if (!string.IsNullOrEmpty(www.error)) {
 			loginResponse = www.error;
 		}
-		else if ( www.text[0] == '1') {
+		else if ( www.text.Length > 0 && www.text[0] == '1') {
 			loginResponse = www.text;
 			
 			loginResponse = "User Created. Manage at master.example";
@@ -1199,7 +1199,7 @@ public class MasterLogin : MonoBehaviour
 			loginResponse = www.error;
 			loggedIn = 0;
 		}
-		else if ( www.text[0] != '0')
+		else if ( www.text.Length > 0 && www.text[0] != '0')
 		{
 			loggedIn = 1;
 			int tid = -1;
@@ -1240,7 +1240,7 @@ public class MasterLogin : MonoBehaviour
 				loginResponse = www.error;
 				loggedIn = 0;
 			}
-			else if ( www.text[0] != '0')
+			else if ( www.text.Length > 0 && www.text[0] != '0')
 			{
 				loggedIn = 1;
 				int tid = -1;
