@@ -1082,8 +1082,10 @@ public class MasterPlayers : MonoBehaviour
 	}
 	
 	[RPC]
-	public void PlayerSetTeam(int incPlayerID, int incTeamID)
+	public void PlayerSetTeam(int incPlayerID, int incTeamID, NetworkMessageInfo info = default(NetworkMessageInfo))
 	{
+		if(int.Parse(string.Concat(info.sender,"")) != 0)
+			return;
 		SubPlayer gotPlayer = GetPlayer(incPlayerID);
 		SubTeam gotTeam = GetTeam(incTeamID);
 		gotPlayer.SetTeam(incTeamID);
@@ -1102,8 +1104,10 @@ public class MasterPlayers : MonoBehaviour
 	}
 	
 	[RPC]
-	public void RemovePlayer(int incPlayerID)
+	public void RemovePlayer(int incPlayerID, NetworkMessageInfo info = default(NetworkMessageInfo))
 	{
+		if(int.Parse(string.Concat(info.sender,"")) != 0)
+			return;
 		SubPlayer gotPlayer = GetPlayer(incPlayerID);
 
 		foreach(KeyValuePair<int, Utility> kvp in MasterUtils.util_dict)
