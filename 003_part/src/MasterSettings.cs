@@ -263,6 +263,7 @@ public class MasterSettings : MonoBehaviour {
 				}
 			}
 			PlayerPrefs.Save();
+			LoadKeyPrefs();
 			// This refreshes the cached playerAlias after the downloaded alias is stored.
 			SetPlayerAlias(PlayerPrefs.GetString("set_alias"));
 		} else {
