@@ -269,6 +269,7 @@ public class MasterUnits : MonoBehaviour {
 		if (!classes.ContainsKey(incUnitType) || MasterGame.isQuitting > 0){ MasterConsole.Log("invalid unit type created " + incUnitType + " p:" + incPlayerID,1,0);  return null;} //prevent unresgistered units from being created		
 		if (!MasterConnect.isServer){ // if this is not the server then ask the server to create the unit
 			thisNetView.RPC("CmdRequestCreateUnit", RPCMode.Server,incTeamID,incPlayerID,incUnitType,incLocVec, incRot , incIsActive);
+			return null;
 		}
 		NetworkViewID newNetNetworkViewID = Network.AllocateViewID();		
 		thisNetView.RPC("SpawnUnit", RPCMode.Others, incUnitType,incTeamID,incPlayerID, newNetNetworkViewID, incLocVec, incRot , incIsActive);
@@ -310,7 +311,7 @@ public class MasterUnits : MonoBehaviour {
 	public GameObject SpawnUnit(string incType, int incTeam, int incPlayer, NetworkViewID incViewID, Vector3 incLocVec, float incRot, int incIsActive, NetworkMessageInfo info) {
 		int objID = int.Parse(incViewID.ToString().Substring(13));
 		
-		if (Network.isClient && int.Parse(string.Concat(info.sender,"")) != 0) return null;
+		if (int.Parse(string.Concat(info.sender,"")) != 0) return null;
 		GameObject newUnit = Instantiate( unitPrefab , new Vector3(incLocVec.x,10f,incLocVec.z),new Quaternion()) as GameObject;
 
 		Transform t = newUnit.transform;
@@ -550,6 +551,7 @@ public class MasterUnits : MonoBehaviour {
 	public void RequestExit(int par_id,int ent_id, NetworkMessageInfo info) {
 		Unit par_unit = GetUnit(par_id);
 		Unit ent_unit = GetUnit(ent_id);
+		if (par_unit == null || ent_unit == null || ent_unit.GetPlayerID() != int.Parse(string.Concat(info.sender,""))){ return; }
 		if (par_unit.CanUnitExit(ent_unit) > 0){
 			ServerExitUnit(par_id,ent_id);
 		}		
@@ -609,6 +611,7 @@ public class MasterUnits : MonoBehaviour {
 	public void RequestEnter(int par_id,int ent_id, NetworkMessageInfo info) {
 		Unit par_unit = GetUnit(par_id);
 		Unit ent_unit = GetUnit(ent_id);
+		if (par_unit == null || ent_unit == null || ent_unit.GetPlayerID() != int.Parse(string.Concat(info.sender,""))){ return; }
 		if (par_unit.CanUnitEnter(ent_unit) > 0){
 			ServerEnterUnit(par_id,ent_id);		
 		}				
