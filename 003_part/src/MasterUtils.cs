@@ -46,6 +46,7 @@ public class MasterUtils : MonoBehaviour
 		if (MasterGame.isQuitting > 0) {return null;}
 		//
 		Transform new_util = thisScript.SpawnUtil(incStartFrame, incType, incTeam, incPlayer, incUnit, incLocVec, incRot, incVelVec, incParam, incViewID, MasterConnect.infohack);
+		if (new_util == null) {return null;}
 		//
 		if (Network.isServer)
 		{
@@ -103,6 +104,7 @@ public class MasterUtils : MonoBehaviour
 		//
 		// Call the local function again
 		Transform new_util = thisScript.SpawnUtil(incStartFrame, incType, incTeam, incPlayer, incUnit, incLocVec, incRot, incVelVec, incParam, incViewID, MasterConnect.infohack);
+		if (new_util == null) {return;}
 		//
 		Utility script = new_util.GetComponent<Utility>();
 		if (script.serverOnly < 1)
