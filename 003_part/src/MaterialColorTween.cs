@@ -75,9 +75,9 @@ public class MaterialColorTween : MonoBehaviour {
 		if(screenOnly == 1 && Viewer.IsPositionOnScreen(transform.position) < 1){
 			return;
 		}
-		// One-shot mode re-snaps its start every frame and finishes once progress passes 1.
+		// One-shot mode runs from tweenFirstStart and finishes once progress passes 1.
 		if(autoplay == 0){
-			tweenStarted = GetRecentStartTime(MasterTime.gameTime);
+			tweenStarted = tweenFirstStart;
 		}
 		tweenProgress = GetTweenProgress();
 
