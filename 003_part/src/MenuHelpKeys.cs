@@ -510,9 +510,9 @@ public class MenuHelpKeys : MonoBehaviour
 	public static void OpenNoob()
 	{
 		// Opens on its own only for a connected player with fewer than 6 launches, when no overlay
-		// is up, and only within 55 s of the last close; while prevClose is still 0 that time
-		// window fails.
-		if (MasterConnect.isConnected && MasterSettings.launches < 6 && MenuHelpKeys.menuFrameKeys == null && MenuHelpKeys.prevClose > MasterTime.localTime - 55 )
+		// is up, and only once 55 s have passed since the last close; while prevClose is still 0
+		// that wait counts as passed.
+		if (MasterConnect.isConnected && MasterSettings.launches < 6 && MenuHelpKeys.menuFrameKeys == null && MenuHelpKeys.prevClose < MasterTime.localTime - 55 )
 			MenuHelpKeys.Open();
 	}
 
