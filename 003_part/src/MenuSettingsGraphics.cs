@@ -251,6 +251,7 @@ public class MenuSettingsGraphics : MonoBehaviour
 		menuFrame.AddItemBottom(debrisText);
 		
 		setDebris = MasterSettings.GetSettingString("set_debris");
+		setDebugPart = MasterSettings.GetSettingString("set_debug_part");
 		UIMenuItem debrisButItem = menuFrame.CreateMenuItem((int)UIMenuItem.Type.TEXT);
 		debrisButItem.gridY = menuFrame.GetMaxY();
 		debrisButItem.gridX = 0.25f;
