@@ -74,7 +74,7 @@ public class MenuSpawn : MonoBehaviour {
 		// in the grid.
 		int i = -1;
 		foreach (KeyValuePair<int, GameObject> entry in MasterUtils.util_fabs) {
-			i += 1;
+			i = (i + 1) % 6;
 			Utility utilScript = entry.Value.GetComponent<Utility> ();
 			if(utilScript == null || utilScript.hidden > 1){
 				continue;
