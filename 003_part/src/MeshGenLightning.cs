@@ -190,7 +190,7 @@ public class MeshGenLightning : MonoBehaviour
         {
             destLocal = Trans.RandomDirection() * boltMaxReach;
         }
-        else
+        else if (destPos != Vector3.zero || destTrans != null)
         {
             destLocal = destPos - origPos;
         }
