@@ -80,10 +80,10 @@ public class MeshGenPlaneWaves : MonoBehaviour
 						}
 					}
 					
-					// Reading materials gives per-instance copies in Unity, so the check and
-					// assignment act on those copies.
+					// Reading materials gives per-instance copies in Unity, so the check acts on
+					// those copies and the new material is set through the material property.
 					if(thisMeshRend.materials[0] == null) {
-						thisMeshRend.materials[0] = new Material(Shader.Find("Standard"));
+						thisMeshRend.material = new Material(Shader.Find("Standard"));
 					} 
 			} else {
 					foreach(GameObject freshOb in meshObs) {
@@ -263,7 +263,7 @@ public class MeshGenPlaneWaves : MonoBehaviour
 						waveDir.y = wave.force.y*Mathf.Cos(Rad2);
 						// Beyond 0.62 of the wave's radius, the push fades with the inverse square
 						// of the distance.
-						if(offsetSqrMag > sizeSqrMag*0.62f) waveDir = waveDir * sizeSqrMag/offsetSqrMag;
+						if(offsetSqrMag > sizeSqrMag*0.62f) waveDir = waveDir * (sizeSqrMag*0.62f)/offsetSqrMag;
 						// In the last second of life the push scales down to zero, so a wave
 						// vanishes without a jolt.
 						if(wave.lifetime < 1.0f) waveDir *= wave.lifetime;
