@@ -73,8 +73,8 @@ public class MeshGenSnowflake : MonoBehaviour {
                         }
                 }
 				
-				if(thisMeshRend.materials[0] == null) {
-						thisMeshRend.materials[0] = new Material(Shader.Find("Standard"));
+				if(thisMeshRend.sharedMaterial == null) {
+						thisMeshRend.sharedMaterial = new Material(Shader.Find("Standard"));
 				}
 				
 				thisMesh = new Mesh();
