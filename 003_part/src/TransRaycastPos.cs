@@ -23,7 +23,8 @@ public class TransRaycastPos : MonoBehaviour {
 		if ( maxDistance > -1f )
 			newPos += ( transform.forward * maxDistance );
 		RaycastHit[] hits = Physics.RaycastAll( transform.position, transform.forward, maxDistance, layerMask );
-		// The first qualifying Wall in array order is used; hits without a Wall are ignored.
+		System.Array.Sort( hits, ( a, b ) => a.distance.CompareTo( b.distance ) );
+		// The nearest qualifying Wall is used; hits without a Wall are ignored.
 		for ( int i=0; i < hits.Length; i++  ) {
 			Wall wall = hits[i].transform.GetComponent<Wall>();
 			if ( wall != null ) {
