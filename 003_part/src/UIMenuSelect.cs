@@ -3,6 +3,7 @@ using UnityEngine;
 public class UIMenuSelect : MonoBehaviour {
     public int menuOrder = 0;
     public int selected = 0;
+    private int selectedFrame = -1;
 
     public UIMenuSelect previousItem;
     public UIMenuSelect nextItem;
@@ -22,7 +23,7 @@ public class UIMenuSelect : MonoBehaviour {
     void Update() {
         // Only the selected item reads keys. Tab acts like the down arrow, and there is no
         // wrap-around past the first or last item.
-        if (selected > 0) {
+        if (selected > 0 && selectedFrame != Time.frameCount) {
             if (Input.GetKeyDown(KeyCode.DownArrow) || Input.GetKeyDown(KeyCode.Tab)) {
                 SelectNext();
             }
@@ -52,6 +53,7 @@ public class UIMenuSelect : MonoBehaviour {
 
         SelectedItem = this;
         selected = 1;
+        selectedFrame = Time.frameCount;
     }
 
     void UnSelect() {
