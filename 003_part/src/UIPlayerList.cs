@@ -70,15 +70,15 @@ public class UIPlayerList : MonoBehaviour
 		
 		teams[inc_team.teamID].SetTeam(inc_team);
 		
-		int pos = listItems.Count;
+		int pos = 0;
 		
-		// The new team is placed after the lowest-ID team row that sits below the current end,
+		// The new team is placed after the furthest-down team row with a lower ID,
 		// skipping past that team's players.
 		foreach(KeyValuePair<int, UIPlayerListItem> item in teams)
 		{
-			if(item.Key < inc_team.teamID && pos < item.Value.pos)
+			if(item.Key < inc_team.teamID && pos <= item.Value.pos)
 			{
-				pos = item.Value.pos;
+				pos = item.Value.pos + 1;
 				if(MasterPlayers.GetTeam(item.Key) != null)
 				{
 					pos += MasterPlayers.GetTeam(item.Key).GetPlayerCount();
