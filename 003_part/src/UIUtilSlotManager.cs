@@ -111,6 +111,7 @@ public class UIUtilSlotManager : MonoBehaviour {
 		unitID = inc_id;
 		for ( int i = 0; i < uiSlotObs.Length; i++ ) {
 			if ( uiSlotObs[i] != null ) Destroy(uiSlotObs[i]);
+			uiSlotObs[i] = null;
 		}
 		unitUtilMan = MasterUnits.GetUnitOb(unitID).GetComponent<UtilSlotManager>();
 		foreach ( UtilSlot incUtilSlot in unitUtilMan.slotScripts ) {
