@@ -97,10 +97,14 @@ public class UnitClass : MonoBehaviour {
 	}
 	
 	public void AddUtil(int incUtilID, string inc_param="") {
-		// Keys are the current count, so slots run 0,1,2... only until RemoveUtil leaves gaps; a
-		// later add then reuses a count that may already be taken.
-		utilDict[utilDict.Count] = incUtilID;
-		utilParamDict[utilParamDict.Count] = inc_param;
+		// Keys start at the current count, so slots run 0,1,2... only until RemoveUtil leaves gaps; a
+		// later add then moves past any count that is already taken.
+		int slot = utilDict.Count;
+		while (utilDict.ContainsKey(slot)) {
+			slot++;
+		}
+		utilDict[slot] = incUtilID;
+		utilParamDict[slot] = inc_param;
 	}
 	
 	public void AddUtil(string inc_label, string inc_param="") {
