@@ -453,11 +453,19 @@ public class UnitDebris : MonoBehaviour
 
 					//Cut and prepare the list of cut submeshes properly
 					Vector3 cutplPos = genVec;
-					Exploder.Core.Math.Plane cutPl = new Exploder.Core.Math.Plane( cutplPos, this.transform.TransformPoint(meshMesh.bounds.center));
+					Exploder.Core.Math.Plane cutPl = new Exploder.Core.Math.Plane( cutplPos, meshTrans.TransformPoint(meshMesh.bounds.center));
 					// The plane is moved into the mesh's local space so the thread needs no
 					// transform reads.
 					cutPl.InverseTransform( meshTrans);
 					worker.StartThreadedFunction( delegate() { worker.cutter.Cut(cutMesh, worker.trans, cutPl, true, true, out worker.cutmeshes);
+
+						if(worker.cutmeshes==null) // couldn't get output meshes
+						{
+							worker.cutmeshes = new List<Exploder.Core.CutterMesh3>{new Exploder.Core.CutterMesh3(){centroid = Vector3.zero, unityMesh = meshMesh} };
+							worker.volumes.Add( VolumeOfMesh(cutMesh));
+							worker.cutting = -1;
+							return;
+						}
 
 						for(int i=0; i<worker.cutmeshes.Count; i++)
 						{
@@ -535,6 +543,10 @@ public class UnitDebris : MonoBehaviour
 			foreach(Exploder.Core.CutterMesh3 outputMesh in worker.cutmeshes)
 			{
 				cutIndex++;
+				if(outputMesh==null)
+				{
+					continue;
+				}
 				//generate the debris instance
 				GameObject outOb = new GameObject("Debris "+forceOb.name);
 				outOb.transform.rotation = meshTrans.rotation;
@@ -770,7 +782,7 @@ public class UnitDebrisCollider : MonoBehaviour
 	/// Gives units a kinematic, frozen capsule on the only_debris layer, copied from the unit's own
 	/// capsule, so debris hits an intact unit.
 	/// </summary>
-	public static int unitDebrisLayer = LayerMask.NameToLayer("only_debris");
+	public static int unitDebrisLayer = -1;
 	CapsuleCollider mycapsule;
 	private Rigidbody myrigid;
 	Transform debrTrans;
@@ -796,6 +808,10 @@ public class UnitDebrisCollider : MonoBehaviour
 		}
 		debrOb = new GameObject();
 		debrOb.name = "DebrisCollider";
+		if(unitDebrisLayer == -1)
+		{
+			unitDebrisLayer = LayerMask.NameToLayer("only_debris");
+		}
 		debrOb.layer = unitDebrisLayer;
 		debrTrans = debrOb.transform;
 		debrTrans.parent = transform;
