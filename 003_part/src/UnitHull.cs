@@ -283,7 +283,9 @@ public class UnitHull : MonoBehaviour
 				MasterUnits.ServerSendHullGlimpse(unitScript.GetID(), tempPlayerScript, hull);
 			}
 			sentPlayers.Add(glimpsePlayID);
+			sendTimes[glimpsePlayID] = MasterTime.realTime;
 		}
+		sendGlimpses.RemoveAll(glimpseID => sentPlayers.Contains(glimpseID));
 		//send to players who didnt take damage, if controlling player...
 
 		if (unitScript.GetControllerPlayer().isVirtual == 0 && hull != playerSendValue && playerSendPrev+playerSendFreq < MasterTime.realTime && unitScript.GetControllerPlayer().playerID != MasterPlayers.GetMyID())
