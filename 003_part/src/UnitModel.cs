@@ -58,10 +58,11 @@ public class UnitModel : MonoBehaviour
 			// end
 			if(scaleInElapsed >= scaleInDuration)
 			{
-				// Restoring the saved scale undoes the shrink; the subtraction below still runs on
+				// Restoring the saved scale undoes the shrink; the subtraction below is skipped on
 				// this frame.
 				modelTrans.localScale = scaleInInit;
 				this.enabled = false;
+				return;
 			}
 
 			// mid
