@@ -415,6 +415,7 @@ public class UnitMovement: MonoBehaviour
                 exterpProjectFromState.posx = thisRigid.position.x;
                 exterpProjectFromState.posz = thisRigid.position.z;
                 exterpProjectFromState.position = thisRigid.position;
+                exterpProjectFromState.timestamp = interpTime;
 
                 double projectedTime = interpTime - actStates[0].timestamp;
                 exterpProjectToState = actStates[0];
@@ -551,6 +552,10 @@ public class UnitMovement: MonoBehaviour
     [RPC]
     public void SendClientPos(float xcord, float zcord, NetworkMessageInfo info)
     {
+        if (unitScript.GetControllerPlayerID() <= 0 || info.sender != unitScript.GetControllerPlayer().netPlayer)
+        {
+            return;
+        }
 		// Transit time is capped at 0.07 s and only 0.38 of the travel during it is added, so a
 		// late packet cannot push the reported position far ahead.
 		float lag = (float)(Network.time - info.timestamp);
@@ -634,9 +639,9 @@ public class UnitMovement: MonoBehaviour
         foreach (KeyValuePair<int, GameObject> dictItem in unitScript.children)
         {
             Unit childUnit = MasterUnits.GetUnit(dictItem.Key);
-            // Only lock mode 1 children follow the parent's position and rotation here; this call
-            // reads parentLockPos without a null check on the looked-up unit.
-            if (childUnit.parentLockPos == 1)
+            // Only lock mode 1 children follow the parent's position and rotation here; ids with
+            // no registered unit are skipped.
+            if (childUnit != null && childUnit.parentLockPos == 1)
             {
                 childUnit.movementScript.SetPosition(thisRigid.position + (thisRigid.rotation * childUnit.parentRelPos));
             }
