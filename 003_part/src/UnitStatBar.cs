@@ -115,8 +115,8 @@ public class UnitStatBar : MonoBehaviour {
 	
 	
 	/// <summary>
-	/// This can be called again, for example by SetRadius. Hull pieces with the same index are
-	/// destroyed and rebuilt, while energy pieces are simply replaced in the dictionary.
+	/// This can be called again, for example by SetRadius. Hull and energy pieces with the same
+	/// index are destroyed and rebuilt.
 	/// </summary>
 	public void SetupObs() {
 
@@ -218,6 +218,8 @@ public class UnitStatBar : MonoBehaviour {
 		xyAngle = 360f / noPiecesEner;
 		for(int i = 0; i < noPiecesEner; i++) {
 
+			if( enerObs.ContainsKey(i) ) { GameObject.Destroy(enerObs[i]); }
+
 			GameObject os = new GameObject("enerpiece "+i);
 			os.transform.parent = parentTrans;
 			os.transform.localPosition = new Vector3( 0,-0.16f,0);
@@ -286,7 +288,7 @@ public class UnitStatBar : MonoBehaviour {
 		// Pieces are only rebuilt when the value has changed since the last draw; RefreshBars
 		// forces a redraw.
 		if( (showHull == 1) && (unitHull != null) && ( unitHull.hull != lastHull ) ) ActivateHullPieces();
-		else if (showHull < 1) DeactivateHullPieces();
+		else if (showHull < 1) { DeactivateHullPieces(); lastHull = float.NaN; }
 
 		
 		int showEnergy = 0; 
@@ -294,7 +296,7 @@ public class UnitStatBar : MonoBehaviour {
 		if( (showEnergyToEnemy == 1) && (MasterPlayers.myTeam != unitScript.GetTeamID()) ) { showEnergy = 1; }
 		if( (showEnergyToTeam == 1) && (MasterPlayers.myTeam == unitScript.GetTeamID()) ) { showEnergy = 1; }
 		if( (unitEnergy != null) && ( unitEnergy.energy != lastEner ) && (showEnergy == 1) ) ActivateEnergyPieces();
-		else if (showEnergy < 1 ) DeactivateEnergyPieces();
+		else if (showEnergy < 1 ) { DeactivateEnergyPieces(); lastEner = float.NaN; }
 	}
 	
 	public void ActivateHullPieces() {
@@ -324,8 +326,7 @@ public class UnitStatBar : MonoBehaviour {
 
 		
 		// Piece 0 is the centre. Bars then fill outward on alternate sides, odd counts going to
-		// index i/2 and even counts to 24 minus i/2, which mirrors them and assumes 25 piece
-		// slots.
+		// index i/2 and even counts to the piece count minus i/2, which mirrors them.
 		i = 2;
 		for( ; i <= ceilbars; i++) {
 
@@ -334,8 +335,8 @@ public class UnitStatBar : MonoBehaviour {
 				adding[i/2] = 1;
 
 			} else {
-				hullObs[24-(i/2)].SetActive( true );
-				adding[24-(i/2)] = 1;
+				hullObs[noPieces-(i/2)].SetActive( true );
+				adding[noPieces-(i/2)] = 1;
 			}
 				
 		}
@@ -389,8 +390,8 @@ public class UnitStatBar : MonoBehaviour {
 				enerObs[i/2].SetActive( true );
 				adding[i/2] = 1;
 			} else {
-				enerObs[24-(i/2)].SetActive( true );
-				adding[24-(i/2)] = 1;
+				enerObs[noPieces-(i/2)].SetActive( true );
+				adding[noPieces-(i/2)] = 1;
 			}
 				
 		}
@@ -422,7 +423,7 @@ public class UnitStatBar : MonoBehaviour {
 	public void DisableBar() { parentTrans.gameObject.SetActive(false); this.enabled = false; RefreshBars(); }
 	public void EnableBar() { parentTrans.gameObject.SetActive(true); this.enabled = true; RefreshBars(); }
 	
-	public void SetRadius( float inc_rad ) { statbarRadius = inc_rad; SetupObs(); }
+	public void SetRadius( float inc_rad ) { statbarRadius = inc_rad; SetupObs(); RefreshBars(); }
 	
 	public void RefreshBars() {
 		// This moves the stored values off the current ones so the next LateUpdate redraws.
