@@ -69,6 +69,7 @@ public class UnitWall : MonoBehaviour {
 			this.enabled = false; return;
 		}
 		SetupWallTrans();
+		wallOb.active = true;
 		
 		//Setup Unit Collider
 		if( unitScript.colliderShape == 3 ) {
@@ -85,7 +86,7 @@ public class UnitWall : MonoBehaviour {
 			}
 			
 			// The unit's own capsule and its wall copy must not collide with each other.
-			Physics.IgnoreCollision(parentCapsule, mycapsule, true);
+			if( (parentCapsule != null) && (mycapsule != null) ) { Physics.IgnoreCollision(parentCapsule, mycapsule, true); }
 
 			
 			
