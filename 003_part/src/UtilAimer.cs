@@ -281,7 +281,7 @@ public class UtilAimer : MonoBehaviour {
 				
 
 				// check either distance, hull, or both
-				if (targetUnit != null) {
+				if (target != null && targetUnit != null) {
 					int tholdTP = GetteamPriority(targetUnit.GetTeamID());
 					// A candidate from a lower-priority team never replaces a held target, even a
 					// closer one.
