@@ -128,9 +128,8 @@ public class UtilAreaAffect : MonoBehaviour {
 	
 	public void AffectArea() {
 		affectPrev = MasterTime.gameTime;
-		// A radius of -1 here gives an empty sphere, so the periodic and destroy effects reach
-		// nothing unless aeRadius is set.
-		Collider[] hitColliders = Physics.OverlapSphere(transform.position, aeRadius, layerMask);
+		// A radius of -1 falls back to the sphere collider radius, as given by GetRadius.
+		Collider[] hitColliders = Physics.OverlapSphere(transform.position, GetRadius(), layerMask);
 		foreach (Collider hit in hitColliders) {
 	    	AffectCollider(hit);
 		}
