@@ -344,6 +344,8 @@ public class UtilSlot : MonoBehaviour {
 			shotsFired++;
 		}
 
+		cdRemain = cdDuration;
+
 		// On a client, a call with a non-zero sender only updates local slot state and spawns
 		// nothing.
 		if (Network.isClient && int.Parse (info.sender.ToString()) != 0) {
@@ -643,13 +645,13 @@ public class UtilSlot : MonoBehaviour {
 			
 			if (entry.Key == "Qty") {
 				//player refreshed from server on fire - set according to players have...
-				int incRemain = (int)entry.Value;
+				int incRemain = System.Convert.ToInt32(entry.Value);
 				
 				SetQty(incRemain);
 			}
 			if (entry.Key == "Act") {
 				//player refreshed active/inactive from server - ie external task through server
-				int incActive = (int)entry.Value;
+				int incActive = System.Convert.ToInt32(entry.Value);
 				
 				activated = incActive;
 			}
