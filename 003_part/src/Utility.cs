@@ -403,7 +403,7 @@ public class Utility : MonoBehaviour
 			if (parameters [inc_key] is string) 
 			{
 				int result = 0;
-				// Unparsable text yields 0. Types other than string or int also yield 0.
+				// Unparsable text yields 0. Types other than string, int or long also yield 0.
 				int.TryParse ((string)parameters [inc_key], out result);
 
 				return result;
@@ -411,6 +411,10 @@ public class Utility : MonoBehaviour
 			else if (parameters [inc_key] is int) 
 			{
 				return (int)parameters [inc_key];
+			}
+			else if (parameters [inc_key] is long) 
+			{
+				return (int)(long)parameters [inc_key];
 			}
 		}
 		return 0;
@@ -423,6 +427,10 @@ public class Utility : MonoBehaviour
 			if (parameters [inc_key] is double) 
 			{
 				return (double)parameters [inc_key];
+			}
+			else if (parameters [inc_key] is long)
+			{
+				return (long)parameters [inc_key];
 			}
 			else if (parameters[inc_key] is int)
 			{
@@ -445,6 +453,10 @@ public class Utility : MonoBehaviour
 			if (parameters [inc_key] is double)
 			{
 				return (float)(double)parameters [inc_key];
+			}
+			else if (parameters [inc_key] is long)
+			{
+				return (long)parameters [inc_key];
 			}
 			else if (parameters[inc_key] is int)
 			{
