@@ -252,6 +252,7 @@ public class UtilityProjectile : MonoBehaviour
                 if (unitHit.GetTeamID() != this.utilScript.teamID)
                 {
                     AffectUnit(gameobjectOther); //hit an enemy: off to its deed in a moment.
+                    return;
                 }
             }
 
