@@ -252,7 +252,7 @@ public class UtilSlotManager : MonoBehaviour
 		int slotNo = inc_slot.slotNo;
 		int previous_slot_inkey = keySlots[inc_key];
 		keySlots[inc_key] = slotNo;
-		if(inc_slot.keyNo >0 && keySlots[inc_slot.keyNo] != slotNo)
+		if(inc_slot.keyNo >0 && inc_slot.keyNo != inc_key && keySlots[inc_slot.keyNo] == slotNo)
 			keySlots[inc_slot.keyNo] = -1;
 		inc_slot.keyNo = inc_key;
 		
@@ -346,6 +346,8 @@ public class UtilSlotManager : MonoBehaviour
 		UtilSlot uslot = null;
 		if(tempUtil == 1){ //new
 			int tempNewNo = AddUtilSlot(inc_utilType);
+			if(tempNewNo < 0)
+				return false;
 			if(inc_qty > 1)
 				SetSlotQty(tempNewNo, inc_qty);
 			uslot = GetSlot(tempNewNo);			
@@ -520,7 +522,7 @@ public class UtilSlotManager : MonoBehaviour
 			for (int i = 0; i < slots.Length; i++) {
 				if(slots[i] != null)
 					gameObject.GetComponent<NetworkView>()
-						.RPC ("AddSlot", info.sender, slots[i].transform.GetComponent<UtilSlot>().utilID, slots[i].transform.GetComponent<UtilSlot>().slotNo, slots[i].GetComponent<NetworkView>().viewID);
+						.RPC ("AddSlot", info.sender, slots[i].transform.GetComponent<UtilSlot>().utilID, slots[i].transform.GetComponent<UtilSlot>().slotNo, slots[i].transform.GetComponent<UtilSlot>().GetRefreshJson());
 			}
 		}
 	}
