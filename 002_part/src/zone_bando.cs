@@ -206,7 +206,7 @@ public class zone_bando : MonoBehaviour
 			meshLightning.arcWidth = 0.518f;
 			meshLightning.arcMax = 10;
 			meshLightning.arcWidthDelta = -0.125f;
-			boltOb.GetComponent<MeshRenderer>().materials[0] = teamMats[inc_team_goal];
+			boltOb.GetComponent<MeshRenderer>().material = teamMats[inc_team_goal];
 			SetMaterialColor.SetObjectEmissionColor(boltOb, MasterPlayers.GetTeam(inc_team_goal).GetColor() );
 			DelegateGameObject del = delegate(GameObject inc_ob) {
 				Destroy(inc_ob);
@@ -235,7 +235,7 @@ public class zone_bando : MonoBehaviour
 				meshLightning.arcMax = 15;
 				meshLightning.arcWidthDelta = -0.1f;
 				meshLightning.arcTolerance = 0.525f;
-				boltOb.GetComponent<MeshRenderer>().materials[0] = teamMats[inc_team_goal];
+				boltOb.GetComponent<MeshRenderer>().material = teamMats[inc_team_goal];
 				SetMaterialColor.SetObjectEmissionColor( boltOb, MasterPlayers.GetTeam(inc_team_goal).GetColor() );
 				DelegateGameObject del = delegate(GameObject inc_lbob) {
 					Destroy(inc_lbob);
