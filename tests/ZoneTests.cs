@@ -53,6 +53,15 @@ public class ZoneTests : IClassFixture<HostedGame>
 		Assert.Equal(2f, MasterPlayers.GetTeam(2).GetScore());
 		World.Run(ring.roundPrepDuration + 0.2f);
 		Assert.Equal(16f, bot.unitScript.GetPosition().z, 1);
+		// the challenger leaves while the next round is prepared: once it is back, a round is prepared again
+		ring.roundStartTime = MasterTime.gameTime - ring.roundDuration - 1;
+		World.Run(0.2f);
+		MasterPlayers.ServerSetPlayerTeam(90, 0);
+		World.Run(ring.roundPrepDuration + 0.2f);
+		MasterPlayers.ServerSetPlayerTeam(90, 3);
+		World.Run(0.2f);
+		Assert.Equal(5, ring.roundNo);
+		World.Run(ring.roundPrepDuration + 0.2f);
 		MasterPlayers.thisScript.RemovePlayer(90);
 		Leave();
 	}
@@ -116,6 +125,18 @@ public class ZoneTests : IClassFixture<HostedGame>
 		Assert.True(NetOb.GetNetOb("airship_spawn") != null);
 		Assert.Equal(3, ship.roundTeamID);   // the next airship is Blue's
 		Leave();
+	}
+
+	[Fact]
+	public void AJoiningClientBuildsTheSameAirshipHideCloudsFromTheSharedSeed()
+	{
+		World.Load<zone_airship>("airship");
+		List<string> host = TextScreen.Objects("hide cloud").OrderBy(o => o).ToList();
+		Assert.NotEmpty(host);
+		var output = new List<string>();
+		var client = World.Client("wait 10\nobjects hide cloud\nquit\n", output);
+		Assert.True(World.RunUntil(() => client.HasExited, 60f), "the client did not finish");
+		Assert.Equal(host, World.Out(output).Split('\n').Where(l => l.StartsWith("hide cloud")).OrderBy(o => o).ToList());
 	}
 
 	[Fact]

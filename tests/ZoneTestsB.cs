@@ -59,6 +59,7 @@ public class ZoneTestsB : IClassFixture<HostedGame>
 	public void GnatSpawnsAtItsStartPlacerAndItsVendorTradesTwoScrapForAPatchCube()
 	{
 		World.Load<zone_gnat>("gnat");
+		Assert.True(UIPlayerList.teams[1].pos < UIPlayerList.teams[2].pos, "the GNAT team's row is not above Red's");
 		MasterPlayers.MakeTeamRequestAuto();
 		Assert.True(World.RunUntil(() => MasterPlayers.GetMyPlayer().unitScript != null, 10f), "no unit spawned");
 		Unit unit = MasterPlayers.GetMyPlayer().unitScript;
