@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Chat, the console's slash commands, the player list and the admin's player actions (issue 17).</summary>
+/// <summary>Chat, the console's slash commands, the player list and the admin's player actions.</summary>
 public class ConsoleTests : IClassFixture<HostedGame>
 {
 	static bool Said(string inc_text) { return MasterConsole.messagesReceived.Values.Any(m => m.Contains(inc_text)); }
