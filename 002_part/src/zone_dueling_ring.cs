@@ -648,6 +648,7 @@ ObjectDelegator.DelegateDelay(delCleanup, roundPrepDuration / 2f);
 
 //actually spawn units
 DelegateGameObject delCreate = delegate (GameObject inc_ob) {
+// The flag is cleared first, so an early return below does not keep new rounds from being prepared.
 roundPreparing = 0;
 
 //zone neccessary, create units
@@ -694,10 +695,6 @@ tempCount++;
 UnitEnergy tempEnergy = tempOb.GetComponent<UnitEnergy>(); if (tempEnergy != null) { tempEnergy.SetEnergy(0); }
 
 }
-
-// The flag is also cleared at the start of this step, so an early return above does not keep new
-// rounds from being prepared.
-roundPreparing = 0;
 };
 
 //later create units

@@ -92,9 +92,6 @@ public class MenuSpawn : MonoBehaviour {
 				utilObItemUt.gridX = i;
 				utilObItemUt.gridY = menuFrameSelUt.GetMaxY();
 				menuFrameSelUt.AddItem (utilObItemUt);
-				if(i == 5){
-					i = -1;
-				}
 			}
 			utilObItemUt.SetTextAnchor (TextAnchor.MiddleRight);
 			utilObItemUt.SetText (utilScript.label);

@@ -374,7 +374,7 @@ public class UnitStatBar : MonoBehaviour {
 		Color enerColor = unitEnergy.energy_color;
 		enerColor.a = 0.667f;
 		
-		int[] adding = new int[noPiecesHull];
+		int[] adding = new int[noPieces];
 		
 		if( ceilbars > 0 ) {
 			enerObs[0].SetActive( true );
