@@ -160,6 +160,7 @@ public class ZoneTests : IClassFixture<HostedGame>
 	public void AsteroideaSpawnsItsRocksAndCreaturesAndItsMoversTakeSeekerPathsRoundWalls()
 	{
 		zone_asteroidea ast = World.Load<zone_asteroidea>("asteroidea");
+		ast.ServerCreateObstacles(1);   // a fixed pillar layout that leaves the route below open
 		Assert.Equal(81, ast.GetComponentsInChildren<MapUnitSpawn>().Count(s => s.unitType == "zynasteroid_l"));
 		World.Run(13f);
 		Assert.NotEmpty(Units("zynasteroid_l"));
