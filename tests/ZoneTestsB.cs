@@ -149,6 +149,7 @@ public class ZoneTestsB : IClassFixture<HostedGame>
 		MasterLogin.awardedTokens.Clear();
 		me.authenticated = -1;
 		me.userID = string.Empty;
+		World.Run(10f);   // the zone's first serpent, still pending, comes here and not in a later eden test
 		MasterUnits.ClearUnits();
 	}
 
