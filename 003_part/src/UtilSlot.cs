@@ -344,6 +344,7 @@ public class UtilSlot : MonoBehaviour {
 			shotsFired++;
 		}
 
+		//cooldown!
 		cdRemain = cdDuration;
 
 		// On a client, a call with a non-zero sender only updates local slot state and spawns
@@ -428,9 +429,6 @@ public class UtilSlot : MonoBehaviour {
 				}		
 			}
 		}
-
-		//cooldown!
-		cdRemain = cdDuration;
 
 		return go;
 	}
