@@ -119,6 +119,7 @@ public class ZoneTestsB : IClassFixture<HostedGame>
 		MasterPlayers.MakeTeamRequest(2);
 		Assert.True(World.RunUntil(() => MasterPlayers.GetMyPlayer().unitScript != null, 10f), "no unit spawned");
 		Vector3 mine = MasterPlayers.GetMyPlayer().unitScript.GetPosition();
+		Random.seed = 7;   // fixed offsets for the join: an offset that lands by a unit is kept and another added to it
 		Client("wait 9\nkey Escape\nwait 0.3\nkey Escape\nwait 0.3\nclick Teams\nwait 0.5\nclick Red : 1\nwait 0.5\nclick Join Team\nwait 8\nquit\n",
 			() => MasterUnits.GetUnitsPrimary().Any(u => u && u.GetPlayerID() != MasterPlayers.myID && (u.GetPosition() - mine).magnitude < 12f));
 		MasterPlayers.MakeTeamRequest(0);
