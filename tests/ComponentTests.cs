@@ -20,6 +20,32 @@ public class ComponentTests : IClassFixture<HostedGame>
 		Mesh mesh = hex.GetComponent<MeshFilter>().sharedMesh;
 		Assert.Equal(10 * 10 * 6, mesh.vertexCount);
 		Assert.Equal(Enumerable.Range(0, 600), mesh.triangles);
+		hex.widthSegments = 5;   // as many cells, in rows of another width: each triangle still spans one row
+		hex.lengthSegments = 20;
+		hex.randomRadius = 0;
+		hex.UpdateMesh();
+		Vector3[] v = hex.GetComponent<MeshFilter>().sharedMesh.vertices;
+		for (int i = 0; i < v.Length; i += 3) {
+			float[] z = { v[i].z, v[i + 1].z, v[i + 2].z };
+			Assert.InRange(z.Max() - z.Min(), 0f, hex.length / 20f + 0.01f);
+		}
+	}
+
+	[Fact]
+	public void ARaycastPositionerWithNoSetDistanceMovesItsObjectToTheWallAhead()
+	{
+		GameObject wall = new GameObject("test wall");
+		wall.layer = LayerMask.NameToLayer("wall");
+		wall.transform.position = new Vector3(900, 0, -280);
+		wall.AddComponent<BoxCollider>();
+		wall.AddComponent<Wall>();
+		TransRaycastPos pos = new GameObject("raycaster").AddComponent<TransRaycastPos>();
+		pos.layerName = "wall";
+		pos.transform.position = new Vector3(900, 0, -300);
+		World.Run(0.1f);
+		Assert.Equal(new Vector3(900, 0, -280.5f), pos.transform.position);
+		Object.Destroy(wall);
+		Object.Destroy(pos.gameObject);
 	}
 
 	[Fact]

@@ -108,6 +108,12 @@ public class DamageTests : IClassFixture<HostedGame>
 		Assert.False(foe);
 		Assert.Equal(kills + 1f, player.GetScore("kill"));
 		Assert.Equal(deaths + 1f, server.GetScore("death"));
+		Unit npc = MasterUnits.CreateUnit(OtherTeam(me), -1, "runaboat", me.GetPosition() + Vector3.forward * 80f, 0f).GetComponent<Unit>();
+		World.Run(0.3f);
+		npc.hullScript.ApplyDamage(500f, MyShot(me).gameObject);   // not a primary unit: no death for its player
+		World.Run(0.5f);
+		Assert.False(npc);
+		Assert.Equal(deaths + 1f, server.GetScore("death"));
 		MasterUnits.ClearUnits();
 		World.Run(0.2f);
 	}

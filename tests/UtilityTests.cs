@@ -146,6 +146,31 @@ public class UtilityTests : IClassFixture<HostedGame>, IDisposable
 		Assert.Equal(farAt, far.GetPosition());
 	}
 
+	class ZoneEar : MonoBehaviour
+	{
+		public List<GameObject> heard = new List<GameObject>();
+		public void AreaEntered(GameObject inc_ob) { heard.Add(inc_ob); }
+	}
+
+	[Fact]
+	public void AZoneMessageAreaTellsTheZoneOfEnemyUnitsOnlyByDefault()
+	{
+		Unit me = Mine("battlefish");
+		Unit foe = Foe(me, 0, 4);
+		ZoneEar ear = MasterGame.zoneObject.AddComponent<ZoneEar>();
+		GameObject area = new GameObject("zone message area");
+		area.AddComponent<Utility>().teamID = me.GetTeamID();
+		UtilAreaAffect affect = area.AddComponent<UtilAreaAffect>();
+		affect.affectTeam = 1;   // the area itself lets teammates through
+		area.AddComponent<UtilAAZoneMessage>().functionName = "AreaEntered";
+		World.Run(0.1f);
+		affect.AffectCollider(me.GetComponent<Collider>());
+		affect.AffectCollider(foe.GetComponent<Collider>());
+		Assert.Equal(new[] { foe.gameObject }, ear.heard);
+		UnityEngine.Object.Destroy(ear);
+		UnityEngine.Object.Destroy(area);
+	}
+
 	[Fact]
 	public void ASpawnerKeyMakesATurretThatAimsAndFiresAtAnEnemy()
 	{

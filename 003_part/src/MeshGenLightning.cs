@@ -117,8 +117,8 @@ public class MeshGenLightning : MonoBehaviour
             }
         }
 
-        // Only a null first material is replaced with a new Standard material.
-        if (thisMeshRend.materials[0] == null)
+        // A missing or null first material is replaced with a new Standard material.
+        if (thisMeshRend.materials.Length == 0 || thisMeshRend.materials[0] == null)
         {
             thisMeshRend.material = new Material(Shader.Find("Standard"));
         }

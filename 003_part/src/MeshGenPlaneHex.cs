@@ -27,6 +27,7 @@ public class MeshGenPlaneHex : MonoBehaviour
     public double animatedLast = 0;
     
 	int[] triangles = new int[0];
+	int trianglesWidthSegments = 0; // the row width the index pattern was built for
     public int generateOnStart = 1;
 
 	public void Awake()
@@ -61,7 +62,7 @@ public class MeshGenPlaneHex : MonoBehaviour
             }
         }
 
-        if (thisMeshRend.materials[0] == null)
+        if (thisMeshRend.materials.Length == 0 || thisMeshRend.materials[0] == null)
         {
             thisMeshRend.material = new Material(Shader.Find("Standard"));
         }
@@ -109,10 +110,11 @@ public class MeshGenPlaneHex : MonoBehaviour
                 useIter++;
             }
         }
-        // The index pattern is rebuilt only when the segment count changes; jitter is redrawn
+        // The index pattern is rebuilt only when the segment counts change; jitter is redrawn
         // every call.
-        if (triangles.Length != trianglesLength){
+        if (triangles.Length != trianglesLength || trianglesWidthSegments != widthSegments){
             triangles = new int[trianglesLength];
+            trianglesWidthSegments = widthSegments;
             useIter = 0;
         	for (int lti = 0; lti < lengthSegments; lti++)
         	{

@@ -82,7 +82,7 @@ public class MeshGenPlaneWaves : MonoBehaviour
 					
 					// Reading materials gives per-instance copies in Unity, so the check acts on
 					// those copies and the new material is set through the material property.
-					if(thisMeshRend.materials[0] == null) {
+					if(thisMeshRend.materials.Length == 0 || thisMeshRend.materials[0] == null) {
 						thisMeshRend.material = new Material(Shader.Find("Standard"));
 					} 
 			} else {

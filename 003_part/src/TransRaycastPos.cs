@@ -19,10 +19,10 @@ public class TransRaycastPos : MonoBehaviour {
 	// Update is called once per frame
 	private void Update () {
 		Vector3 newPos = transform.position;
-		// With a negative maxDistance the fallback is this object's own position.
+		// With a negative maxDistance the ray has no end and the fallback is this object's own position.
 		if ( maxDistance > -1f )
 			newPos += ( transform.forward * maxDistance );
-		RaycastHit[] hits = Physics.RaycastAll( transform.position, transform.forward, maxDistance, layerMask );
+		RaycastHit[] hits = Physics.RaycastAll( transform.position, transform.forward, maxDistance > -1f ? maxDistance : Mathf.Infinity, layerMask );
 		System.Array.Sort( hits, ( a, b ) => a.distance.CompareTo( b.distance ) );
 		// The nearest qualifying Wall is used; hits without a Wall are ignored.
 		for ( int i=0; i < hits.Length; i++  ) {

@@ -1047,8 +1047,8 @@ public class Unit : MonoBehaviour {
 			}
 			if (this.isPrimary > 0) {
 				this.unitPlayer.dieTime = MasterTime.gameTime;
+				this.unitPlayer.CreditScoreDeaths(1);
 			}
-			this.unitPlayer.CreditScoreDeaths(1);
 
 			this.RemoveFromTeam();
 			MasterUnits.DeleteUnit(this.unitID);

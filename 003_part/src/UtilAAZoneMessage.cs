@@ -41,6 +41,15 @@ public class UtilAAZoneMessage : MonoBehaviour
                 {
                     return;
                 }
+                // Only objects of a kind that is enabled pass: enemy units with affectUnit 1, any unit with 2 or
+                // more, utilities with affectUtil and debris with affectDebr.
+                Unit unit_script = inc_ob.GetComponent<Unit>();
+                if (!((affectUnit > 0 && unit_script != null && (affectUnit > 1 || unit_script.GetTeamID() != thisUtility.GetTeamID()))
+                    || (affectUtil > 0 && inc_ob.GetComponent<Utility>() != null)
+                    || (affectDebr > 0 && inc_ob.GetComponent<Debris>() != null)))
+                {
+                    return;
+                }
                 MasterGame.GetZoneObject().SendMessage(functionName, inc_ob);
             });
         utilAreaAffect.callbacks.Add(method_affect_ob);

@@ -122,7 +122,9 @@ public class UtilSlotManager : MonoBehaviour
 
 
 	[RPC] 
-	public void SetSlotQty(int incSlotNo, int incQty) {
+	public void SetSlotQty(int incSlotNo, int incQty, NetworkMessageInfo info = default(NetworkMessageInfo)) {
+		if (int.Parse(info.sender + string.Empty) != 0)
+			return;
 		UtilSlot attSlot = GetSlot(incSlotNo);
 		
 		if(attSlot != null){
